@@ -27,7 +27,23 @@ namespace MQTTClass
         /// <summary>
         /// 投料完成
         /// </summary>
-        DischargedComplete = 5
+        DischargedComplete = 5,
+        // 称量线与小料站通讯使用的名称（按数值与上面的状态对应）
+        Ready = AwaitProducted,
+        Confirmation = AwaitProducted,
+        Production = InTheMeasurement,
+        Discharge = MeteringComplete,
+        AwaitDischarge = AwaitDischarged,
+        Done = DischargedComplete,
+        /// <summary>
+        /// 已下发小料站（称量线）
+        /// </summary>
+        OrderDown = 6,
+        /// <summary>
+        /// 小料称量中（称量线）
+        /// </summary>
+        Weigh = 7,
+        现场需用无料 = 8
     }
 
     /// <summary>
@@ -59,7 +75,16 @@ namespace MQTTClass
         /// <summary>
         /// 投料完成
         /// </summary>
-        DischargingComplete = 5
+        DischargingComplete = 5,
+        // 小料站与称量线使用的名称（按数值与上面的状态对应）
+        Idle = Default,
+        Normal = Default,
+        Ready = WaitMetering,
+        Downloading = Metering,
+        Complete = MeteringComplete,
+        TaskComplete = MeteringComplete,
+        BeforeDischarging = WaitDischarging,
+        AfterDischarging = DischargingComplete
     }
 
 

@@ -73,6 +73,16 @@ namespace MQTTClass
             return res;
         }
 
+        //重写Clear方法，清空后触发全部删除事件
+        public new void Clear()
+        {
+            base.Clear();
+            if (OnDeleteALL != null)
+            {
+                OnDeleteALL(this, new EventArgs());     //触发事件
+            }
+        }
+
         public new void RemoveRange(int index, int count)
         {
             // Each pass removes whatever has shifted into the same slot. All count OnDelete events

@@ -1,4 +1,6 @@
 using Common;
+using MonitorJsonFormat;
+using MQTTClass;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Model;
 using System;

@@ -21,6 +21,7 @@ using ControllerModel;
 using CommonControl;
 using System.Data;
 using LogType = Common.Log.LogType;
+using SRunEnum = CommonControl.SRunEnum;
 using Protocol = MQTTnet.Protocol;
 
 namespace ControllerLib.Business.Component
@@ -157,7 +158,6 @@ namespace ControllerLib.Business.Component
         /// </summary>
         public SmallScaleEx[] HostScales { get; }
 
-       private ConvertHelper<FormulaDetailModel> chFormulaDetailModel = new ConvertHelper<FormulaDetailModel>();
 
 
         /// <summary>
