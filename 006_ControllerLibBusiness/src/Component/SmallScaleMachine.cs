@@ -13,7 +13,7 @@ using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
-using Opc.Ua.Reference.Client.Event;
+using ReceiveEvent = Opc.Ua.Reference.Client.Event.ReceiveEvent;
 using Opc.Ua.Reference.Client.Handshake;
 using MQTTClass;
 using Newtonsoft.Json;
@@ -1501,6 +1501,7 @@ namespace ControllerLib.Business.Component
                 SendAlarmMsg();//发送报警信息
                 SendSmallCallHandshake();//发送小料呼叫信息
                 SendSmallDischargeHandshake();//发送小料卸料完成信息
+                SendSmallResetHandshake();//发送小料复位应答
             }
             catch (Exception ex)
             {
@@ -1705,9 +1706,21 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                // A reset from a line is honoured only when the queue is empty; with any order
-                // queued, the message is ignored.
-                if(ListWorkOrders.Count() == 0 )
+                // A plain "Reset" from a line is honoured only when the queue is empty; with any
+                // order queued, the message is ignored. A JSON handshake goes to the line's reset
+                // slot, and its HandshakeComplete does the same restart once per request.
+                if (SubMsg.TrimStart().StartsWith("{"))
+                {
+                    Handshake receiveReset = JsonConvert.DeserializeObject<MQTTClass.Handshake>(SubMsg);
+                    Handshake reset = receiveReset.LineNo == 1 || receiveReset.LineNo == 3 ? HandshakeReset_01 : receiveReset.LineNo == 2 || receiveReset.LineNo == 4 ? HandshakeReset_02 : null;
+                    if (reset != null)
+                    {
+                        reset.LineNo = receiveReset.LineNo;
+                        reset.Start = receiveReset.Start;
+                        reset.Request = receiveReset.Request;
+                    }
+                }
+                else if(ListWorkOrders.Count() == 0 )
                    Restart();
             }
             catch (Exception ex)
@@ -2232,7 +2245,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (MachineAttribute.SystemButtonRun == SRunEnum.Running)
                             {
-                                if (HCCL)
+                                if (HST)
                                 {
                                     if (HandshakeReset_01.Start && HandshakeReset_01.Request)
                                     {
@@ -2369,6 +2382,8 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add("1线复归");
                 Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Small");
+                if (ListWorkOrders.Count() == 0)
+                    Restart();
             }
             catch (Exception ex)
             {
@@ -2383,6 +2398,8 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add("2线复归");
                 Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Small");
+                if (ListWorkOrders.Count() == 0)
+                    Restart();
             }
             catch (Exception ex)
             {
