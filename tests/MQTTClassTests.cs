@@ -28,20 +28,23 @@ namespace Tests
         }
 
         [Fact]
-        public void PListRaisesInsertDeleteAndDeleteAllWithItemAndIndex()
+        public void PListRaisesInsertDeleteDeleteAllAndClearWithItemAndIndex()
         {
             var list = new PList<MWorkOrder>();
             var events = new List<string>();
             list.OnInsert += (s, e) => events.Add("insert " + e.Item.WorkOrderNo + " " + e.Index);
             list.OnDelete += (s, e) => events.Add("delete " + e.Item.WorkOrderNo + " " + e.Index);
             list.OnDeleteALL += (s, e) => events.Add("all");
+            list.OnClear += (s, e) => events.Add("clear");
             var first = new MWorkOrder { WorkOrderNo = "A" };
             var second = new MWorkOrder { WorkOrderNo = "B" };
             list.Add(first);
             list.Add(second);
             list.Remove(first);
             int removed = list.RemoveAll(w => w.WorkOrderNo == "B");
-            Assert.Equal(new[] { "insert A 1", "insert B 2", "delete A 0", "all" }, events);
+            list.Add(first);
+            list.Clear();
+            Assert.Equal(new[] { "insert A 1", "insert B 2", "delete A 0", "all", "insert A 1", "clear" }, events);
             Assert.Equal(1, removed);
             Assert.Empty(list);
         }

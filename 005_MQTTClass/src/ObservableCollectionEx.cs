@@ -14,6 +14,7 @@ namespace MQTTClass
         public event EventHandler<NListEventArgs<T>> OnDelete = null;     //定义删除事件
         public event EventHandler OnDeleteALL = null;     //定义全部删除事件
         public event EventHandler<NListEventArgs<T>> OnInsert = null;
+        public event EventHandler OnClear = null;     //定义清空事件
 
         //重写Add方法，实现添加后事件触发
         public new void Add(T item)
@@ -73,13 +74,13 @@ namespace MQTTClass
             return res;
         }
 
-        //重写Clear方法，清空后触发全部删除事件
+        //重写Clear方法，清空后触发清空事件
         public new void Clear()
         {
             base.Clear();
-            if (OnDeleteALL != null)
+            if (OnClear != null)
             {
-                OnDeleteALL(this, new EventArgs());     //触发事件
+                OnClear(this, new EventArgs());     //触发事件
             }
         }
 

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using Math = System.Math;
 using MsgBox = ControllerLib.MsgBox;
+using Device = Opc.Ua.Reference.Client.Device;
 using Common;
 using System.Threading;
 using ControllerLib.Business.Component.AttributeNotify;

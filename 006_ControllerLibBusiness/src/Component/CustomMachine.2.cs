@@ -1,14 +1,7 @@
-using ControllerDAL.Data.DataAccess;
-using ControllerDAL.DTO.ControllerMixerDB;
-using ControllerLib.Business.Common;
 using ControllerLib.Business.Convert;
-using ControllerLib.Business.DataAccess;
-using ControllerLib.Business.DTO;
 using ControllerLib.Business.Enum;
-using ControllerLib.Business.FormulaManage;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
-using ControllerModel.Data.Model.MeasuredComponent;
 using Newtonsoft.Json;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
@@ -19,7 +12,7 @@ using System.Collections;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using Controller.Common;
+using Common;
 
 namespace ControllerLib.Business.Component
 {

@@ -5,16 +5,11 @@ using System.Collections;
 using System.Linq;
 using System.Windows;
 using CommonControl;
-using CommonMethod;
 using Common;
-using ControllerDAL.Business;
-using ControllerLib.Audit.Model;
-using ControllerLib.Business.Alarm.Model;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Enum;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
-using NetModule.Operation;
 using Newtonsoft.Json.Linq;
 using LogType = Common.Log.LogType;
 using ScaleAttribute = ControllerLib.Business.Scales.ScaleAttribute;
@@ -625,7 +620,7 @@ namespace ControllerLib.Business.Component
                             Log.GetIns().WriteReadmeLog(arrLog, LogType.System, "ACALL");
                             // Work orders are reloaded for Lines[0] and the lookup is repeated; if
                             // still none is found, only a log line is written.
-                            GetWorkOrder(new[] { MachineAttribute.Lines[0] });
+                            GetWorkOrder(new[] { MachineAttribute.Lines[0] }, false);
                             WorkOrder =
                                 listWorkOrders.Where(wps => wps.LineNo == MachineAttribute.Lines[0]).FirstOrDefault();
                             if (WorkOrder != null)

@@ -1,12 +1,7 @@
 using CommonControl;
-using Controller.Common.ConstVariable;
 using ControllerLib.Business.Convert;
-using ControllerLib.Business.DataManager;
 using ControllerLib.Business.Enum;
-using ControllerLib.Business.Extension;
-using ControllerLib.Business.Feeder;
 using ControllerLib.Business.Model;
-using ControllerLib.Business.Register;
 using ControllerLib.Business.Scales;
 using ControllerModel;
 using Newtonsoft.Json.Linq;

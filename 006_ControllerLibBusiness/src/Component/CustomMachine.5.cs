@@ -6,9 +6,7 @@ using ControllerLib.Business;
 using ControllerLib.Business.Component;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Enum;
-using ControllerLib.Business.Memory;
 using ControllerLib.Business.Model;
-using ControllerLib.Business.Operation;
 using ControllerLib.Business.Scales;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
@@ -100,7 +98,7 @@ namespace ControllerLib.Business.Component
                             // CurrentBatch already holds the next batch here. Dual-line only
                             // resets the section formulas to waiting, and weighing restarts in the
                             // call block below, not in this branch.
-                            foreach (ScaleFormulaModel item in workOrderModel.ScaleFormulaModels.Where(st => st.ScaleType != ScaleType.INVALID))
+                            foreach (ScaleFormulaModel item in workOrderModel.ScaleFormulaModels.Where(st => st.ScaleType != ScaleTypeEnum.RubberScale))
                             {
                                 if (item.SectionFormulaModels != null)
                                 {
@@ -124,7 +122,7 @@ namespace ControllerLib.Business.Component
                                 // Continuous batching skips this reset and the WeighRun call.
                                 // After RefreshCurrentBatchFormula, nothing more starts the scales
                                 // in that case.
-                                foreach (ScaleFormulaModel item in workOrderModel.ScaleFormulaModels.Where(st => st.ScaleType != ScaleType.INVALID))
+                                foreach (ScaleFormulaModel item in workOrderModel.ScaleFormulaModels.Where(st => st.ScaleType != ScaleTypeEnum.RubberScale))
                                 {
                                     if (item.SectionFormulaModels != null)
                                     {
@@ -153,7 +151,7 @@ namespace ControllerLib.Business.Component
                         if (!(workOrderModel.CurrentBatch < workOrderModel.TargetBatch))
                         {
                             //PLC多发排料                                                           
-                            OnUpdateWorkOrderState(workOrderModel.WorkOrderNo, workOrderModel.TargetBatch < workOrderModel.Batch ? WorkOrderStateEnum.Cancel : WorkOrderStateEnum.Completed);
+                            OnUpdateWorkOrderState(workOrderModel.WorkOrderNo, workOrderModel.TargetBatch < workOrderModel.Batch ? 1 : 3);
                         }
 
                         //停止业务

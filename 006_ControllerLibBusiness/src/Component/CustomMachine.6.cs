@@ -15,18 +15,11 @@ using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Opc.Ua.Reference.Client.Event.ReceiveEvent;
 using Opc.Ua.Reference.Client.Handshake;
-using Opc.Ua.Reference.Client.Parameter;
 
-using ControllerLib.Business.Data;
 using ControllerLib.Business.Enum;
-using HMI.Convert;
-using HMI.Enum;
-using HMI.Tool;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
-using ControllerLib.Business.EnumConvert;
-using HMI.DAL;
 using Log = Common.Log;
 using LogType = Common.Log.LogType;
 

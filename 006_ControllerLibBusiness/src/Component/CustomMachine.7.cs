@@ -1,12 +1,9 @@
 using Common;
 using ControllerDAL;
-using ControllerLib.Base.MachineCommunicate;
 using ControllerLib.Business;
-using ControllerLib.Business.Event;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
 using ControllerModel;
-using MonitorJsonFormat.Database;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Opc.Ua.Reference.Client.Handshake;

@@ -8,8 +8,7 @@ using ControllerLib.Business.Enum;
 using ControllerLib.Business.Model;
 using System.Data.SqlClient;
 using ControllerLib.Business.Convert;
-using MonitorJsonFormat;
-using Communication.Terminate;
+using MQTTClass;
 using Common;
 using ControllerDAL;
 using LogType = Common.Log.LogType;
@@ -204,7 +203,7 @@ namespace ControllerLib.Business.Component
                             // section order used for weighing.
                             foreach (var itemScale in ScaleGroup.OrderBy(k => k.Key.Section))
                             {
-                                var workOrderScaleGroup = itemScale.ToList().GroupBy(ft => new
+                                var workOrderSectionGroup = itemScale.ToList().GroupBy(ft => new
                                 {
                                     ft.ScaleNo
                                 });
@@ -219,11 +218,12 @@ namespace ControllerLib.Business.Component
                                     Section = itemScale.Key.Section
                                 };
                                 SectionDischarge.ScaleDischarges = new List<ScaleDischargeModel>();
-                                foreach (var itemSection in workOrderScaleGroup)
+                                foreach (var itemSection in workOrderSectionGroup)
                                 {
                                     SectionDischarge.ScaleDischarges.Add(new ScaleDischargeModel()
                                     {
-                                        ScaleType = (ScaleTypeEnum)itemSection.Key.ScaleNo
+                                        ScaleType = (ScaleTypeEnum)itemSection.Key.ScaleNo,
+                                        Interval = itemSection.First().Interval
                                     });
                                 }
 

@@ -10,12 +10,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using ICMQTT;
-using ControllerLib.UIComponent.Main;
 using ControllerLib.Business.Enum;
 using System.IO;
 using Newtonsoft.Json;
 using MQTTClass;
-using MQTTClass.Host;
 using MonitorJsonFormat;
 using Opc.Ua.Reference.Client;
 
@@ -425,6 +423,9 @@ namespace ControllerLib.Business.Component
                 SmallCallHandshake = new Handshake();
                 SmallCallHandshake.HandshakeComplete += SmallCallHandshake_HandshakeComplete;
                 SmallCallHandshake.LineNo = MachineAttribute.MachineID;
+                //小料复位握手工具类
+                SmallResetHandshake = new Handshake();
+                SmallResetHandshake.LineNo = MachineAttribute.MachineID;
 
                 #region ICMQTT
                 // The client id carries the machine ID so each line connects with its own id,
@@ -448,6 +449,7 @@ namespace ControllerLib.Business.Component
                 //向PCS发送小料握手信号
                 SendSmallCallHandshake();
                 SendSmallDischargeHandshake();
+                SendResetHandshake();
                 //中间件在线检测
                 MqttClientOnLine();
             }

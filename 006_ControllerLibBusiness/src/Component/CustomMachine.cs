@@ -2,7 +2,6 @@ using Common;
 using ControllerDAL;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Enum;
-using ControllerLib.Business.Handshake.ZJHandshake;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
 using Newtonsoft.Json;
@@ -11,6 +10,8 @@ using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Opc.Ua.Reference.Client.Event.ReceiveEvent;
 using Opc.Ua.Reference.Client.Handshake;
+using MQTTClass;
+using Device = Opc.Ua.Reference.Client.Device;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -263,19 +264,16 @@ namespace ControllerLib.Business.Component
         /// <summary>
         /// 工单状态
         /// </summary>
-        public delegate void WorkOrderBatchEventArgs(bool Mixing, int MixingCount, bool Rubber, int RubberCount, EnumState MixingState, EnumState RubberState, EnumState UpperCarState, int RubberTime, int HMixerTime, BagMachineStateModel BagMachineState);
         public event WorkOrderBatchEventArgs WorkOrderBatchChange;
 
         /// <summary>
         /// 通知主界面刷新的事件
         /// </summary>
-        public delegate void CurrentWorkOrderChangeEventArgs();
         public event CurrentWorkOrderChangeEventArgs RefreshWorkOrder;
 
         /// <summary>
         /// 通知主界面
         /// </summary>
-        public delegate void ManualWinEventArgs(bool IsShow);
         public event ManualWinEventArgs ManualWinShow;
 
         #endregion

@@ -180,6 +180,7 @@ namespace ControllerLib.Business.Component
                 ListWorkOrders.OnInsert += new EventHandler<MQTTClass.NListEventArgs<MWorkOrder>>(ListWorkOrders_OnInsert);
                 ListWorkOrders.OnDelete += new EventHandler<MQTTClass.NListEventArgs<MWorkOrder>>(ListWorkOrders_OnDelete);
                 ListWorkOrders.OnDeleteALL += new EventHandler(ListWorkOrders_OnDeleteALL);
+                ListWorkOrders.OnClear += new EventHandler(ListWorkOrders_OnDeleteALL);
 
                 // Both keys are needed for the explicit connection string; the format receives
                 // DBIP as {0} and 15 as {1}. Without them, every DAL object uses its parameterless
