@@ -19,7 +19,6 @@ using System.Threading;
 using ControllerLib.Business.Component.AttributeNotify;
 using System.Collections.Concurrent;
 using System.Collections;
-using MonitorJsonFormat;
 using ControllerLib.Business.Convert;
 
 namespace ControllerLib.Business.Component

@@ -14,7 +14,7 @@ using ControllerLib.Business.Enum;
 using System.IO;
 using Newtonsoft.Json;
 using MQTTClass;
-using MonitorJsonFormat;
+using ScaleAttribute = MonitorJsonFormat.ScaleAttribute;
 using Opc.Ua.Reference.Client;
 
 namespace ControllerLib.Business.Component
