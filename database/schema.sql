@@ -92,3 +92,62 @@ CREATE TABLE IF NOT EXISTS sys_alarm_log (
     alarmtime   timestamp NOT NULL DEFAULT now()
 );
 -- ===== end 006 =====
+-- ===== 006 CustomMachine: work-order queue and formula rows, batch completions, bucket stock, app config (ControllerDAL) =====
+-- 工单 OrderState：0/1 待生产，2 生产中，3 完成；BatchNum 为已完成批数；队列按 SortNo、CreateTime；JumpState 1 = 申请插单
+ALTER TABLE "WorkOrder" ADD COLUMN IF NOT EXISTS "SortNo" integer NOT NULL DEFAULT 0;
+ALTER TABLE "WorkOrder" ADD COLUMN IF NOT EXISTS "JumpState" integer NOT NULL DEFAULT 0;
+ALTER TABLE "WeighingRecord" ADD COLUMN IF NOT EXISTS "IsManual" boolean NOT NULL DEFAULT false;
+-- 配方明细（按工单 ProductNo 关联）：一行一种物料在某秤（ScaleTypeEnum 值）某段；Speed、Drop、StopValue、OverproofDown、Inch 为低于 SetValue 的差值，OverproofUp 为高出值
+CREATE TABLE IF NOT EXISTS "FormulaDetail" (
+    id              serial PRIMARY KEY,
+    "FormulaNo"     varchar(50) NOT NULL,
+    "ScaleNo"       integer NOT NULL,
+    "Section"       integer NOT NULL DEFAULT 1,
+    "Interval"      integer NOT NULL DEFAULT 0,
+    "Sequence"      integer NOT NULL DEFAULT 0,
+    "MaterialNo"    varchar(50) NOT NULL,
+    "MaterialName"  varchar(100),
+    "MaterialType"  varchar(50),
+    "AreaNo"        integer NOT NULL DEFAULT 0,
+    "BarrelNo"      integer NOT NULL DEFAULT 0,
+    "ConduitNo"     varchar(50),
+    "ChannelNo"     integer NOT NULL DEFAULT 0,
+    "SetValue"      numeric(12,3) NOT NULL DEFAULT 0,
+    "Speed"         numeric(12,3) NOT NULL DEFAULT 0,
+    "Drop"          numeric(12,3) NOT NULL DEFAULT 0,
+    "StopValue"     numeric(12,3) NOT NULL DEFAULT 0,
+    "OverproofUp"   numeric(12,3) NOT NULL DEFAULT 0,
+    "OverproofDown" numeric(12,3) NOT NULL DEFAULT 0,
+    "Inch"          numeric(12,3) NOT NULL DEFAULT 0,
+    "BucketNo"      varchar(50),
+    "BucketGroupNo" varchar(50)
+);
+CREATE INDEX IF NOT EXISTS "IX_FormulaDetail_FormulaNo" ON "FormulaDetail" ("FormulaNo");
+-- 工单完成表：每完成一批一行
+CREATE TABLE IF NOT EXISTS "WorkOrderCompletion" (
+    id             bigserial PRIMARY KEY,
+    "WorkOrderNo"  varchar(50) NOT NULL,
+    "Batch"        integer NOT NULL,
+    "CompleteTime" timestamp NOT NULL DEFAULT now()
+);
+-- 料桶库存：PartName 物料名，Qty2 库存量
+CREATE TABLE IF NOT EXISTS "BucketStock" (
+    id           serial PRIMARY KEY,
+    "AreaNo"     varchar(20),
+    "BucketNo"   varchar(50),
+    "MaterialNo" varchar(50),
+    "PartName"   varchar(100),
+    "Qty2"       double precision NOT NULL DEFAULT 0
+);
+-- 系统参数（MachineAttribute.AppConfigList）
+CREATE TABLE IF NOT EXISTS "AppConfig" (
+    id                 serial PRIMARY KEY,
+    "GroupCode"        varchar(50) NOT NULL,
+    "ConfigItem"       varchar(50) NOT NULL,
+    "ConfigTitle"      varchar(100),
+    "ConfigValue"      varchar(200),
+    "SerialNumber"     varchar(20),
+    "LanguageWordCode" varchar(50),
+    UNIQUE ("GroupCode", "ConfigItem")
+);
+-- ===== end 006 CustomMachine =====

@@ -74,6 +74,7 @@ namespace MenuRole.Forms
             this.dgvUser.RowTemplate.Height = 23;
             this.dgvUser.Size = new System.Drawing.Size(814, 448);
             this.dgvUser.TabIndex = 1;
+            this.dgvUser.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.dgvUser_CellMouseDown);
             // 
             // cmsUser
             // 

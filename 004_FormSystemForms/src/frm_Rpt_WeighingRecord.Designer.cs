@@ -38,6 +38,7 @@ namespace FormSystem.Forms
             this.txtFormulaName = new System.Windows.Forms.TextBox();
             this.lblFormulaName = new System.Windows.Forms.Label();
             this.btnPrint = new System.Windows.Forms.Button();
+            this.btnExport = new System.Windows.Forms.Button();
             this.lblShiftEntry = new System.Windows.Forms.Label();
             this.cmbShiftEntry = new System.Windows.Forms.ComboBox();
             this.cbNotShowRubber = new System.Windows.Forms.CheckBox();
@@ -103,6 +104,7 @@ namespace FormSystem.Forms
             this.panel1.Controls.Add(this.txtFormulaName);
             this.panel1.Controls.Add(this.lblFormulaName);
             this.panel1.Controls.Add(this.btnPrint);
+            this.panel1.Controls.Add(this.btnExport);
             this.panel1.Controls.Add(this.lblShiftEntry);
             this.panel1.Controls.Add(this.cmbShiftEntry);
             this.panel1.Controls.Add(this.cbNotShowRubber);
@@ -148,6 +150,16 @@ namespace FormSystem.Forms
             this.btnPrint.Text = "打印";
             this.btnPrint.UseVisualStyleBackColor = true;
             this.btnPrint.Click += new System.EventHandler(this.btnPrint_Click);
+            // 
+            // btnExport
+            // 
+            this.btnExport.Location = new System.Drawing.Point(1050, 10);
+            this.btnExport.Name = "btnExport";
+            this.btnExport.Size = new System.Drawing.Size(75, 23);
+            this.btnExport.TabIndex = 22;
+            this.btnExport.Text = "导出";
+            this.btnExport.UseVisualStyleBackColor = true;
+            this.btnExport.Click += new System.EventHandler(this.btnExport_Click);
             // 
             // lblShiftEntry
             // 
@@ -407,6 +419,7 @@ namespace FormSystem.Forms
         private System.Windows.Forms.ComboBox cmbShiftEntry;
         private System.Windows.Forms.Label lblShiftEntry;
         private System.Windows.Forms.Button btnPrint;
+        private System.Windows.Forms.Button btnExport;
         private System.Windows.Forms.TextBox txtFormulaName;
         private System.Windows.Forms.Label lblFormulaName;
         private System.Windows.Forms.DataGridViewTextBoxColumn dataGridViewTextBoxColumn1;

@@ -129,6 +129,7 @@ namespace FormSystem.Forms
                         dtRpt = br.GetWeighingRecord(sWo, sDtf, sDtt, sFc, sFn, nsr);
 
                     });
+                    dgvWeighing.Invoke(new Action(() => ft.ShowDialog()));
 
                     //统计
                     DataRow newRow = dtRpt.NewRow();
