@@ -37,20 +37,33 @@ namespace ControllerHost
                 //系统配置取自 App.config 的 appSettings
                 var settings = ConfigurationManager.AppSettings;
                 Dictionary<string, string> systemConfig = settings.AllKeys.ToDictionary(k => k, k => settings[k]);
+                //机台专用的设定 "机台.键"（如 CustomMachine.MachineID）优先于共用的 "键"
+                string machine = settings["Machine"];
+                Func<string, string> setting = k => settings[machine + "." + k] ?? settings[k];
 
-                MachineAttribute.MachineID = int.Parse(settings["MachineID"]);
-                MachineAttribute.Lines = settings["Lines"].Split(',');
-                MachineAttribute.CommType = int.Parse(settings["CommType"]);
-                MachineAttribute.HostScaleType = settings["HostScaleType"].Split(',').Select(s => new ScaleSettingType { ScaleNo = int.Parse(s) }).ToList();
-                MachineAttribute.SystemButtonRun = (SRunEnum)Enum.Parse(typeof(SRunEnum), settings["SystemButtonRun"]);
+                MachineAttribute.MachineID = int.Parse(setting("MachineID"));
+                MachineAttribute.Lines = setting("Lines").Split(',');
+                MachineAttribute.CommType = int.Parse(setting("CommType"));
+                //HostScaleType：逗号分隔各秤，每项 "秤号[:PL][:BlankingWay][:MiddleBucket][:SamePipeline]"
+                MachineAttribute.HostScaleType = setting("HostScaleType").Split(',').Select(s => s.Split(':')).Select(s => new ScaleSettingType
+                {
+                    ScaleNo = int.Parse(s[0]),
+                    PL = s.Contains("PL"),
+                    BlankingWay = s.Contains("BlankingWay"),
+                    MiddleBucket = s.Contains("MiddleBucket"),
+                    SamePipeline = s.Contains("SamePipeline")
+                }).ToList();
+                MachineAttribute.SystemButtonRun = (SRunEnum)Enum.Parse(typeof(SRunEnum), setting("SystemButtonRun"));
+                MachineAttribute.IsContinuousBatch = bool.Parse(setting("IsContinuousBatch"));
+                MachineAttribute.FoolProofing = bool.Parse(setting("FoolProofing"));
 
-                SmallMQTTSetting.IP = settings["SmallMQTT.IP"];
-                SmallMQTTSetting.port = int.Parse(settings["SmallMQTT.port"]);
-                SmallMQTTSetting.uid = settings["SmallMQTT.uid"];
-                SmallMQTTSetting.pwd = settings["SmallMQTT.pwd"];
-                SmallMQTTSetting.PubTopic = settings["SmallMQTT.PubTopic"];
-                SmallMQTTSetting.SubTopic = settings["SmallMQTT.SubTopic"];
-                SmallMQTTSetting.SmallSubTopic = settings["SmallMQTT.SmallSubTopic"];
+                SmallMQTTSetting.IP = setting("SmallMQTT.IP");
+                SmallMQTTSetting.port = int.Parse(setting("SmallMQTT.port"));
+                SmallMQTTSetting.uid = setting("SmallMQTT.uid");
+                SmallMQTTSetting.pwd = setting("SmallMQTT.pwd");
+                SmallMQTTSetting.PubTopic = setting("SmallMQTT.PubTopic");
+                SmallMQTTSetting.SubTopic = setting("SmallMQTT.SubTopic");
+                SmallMQTTSetting.SmallSubTopic = setting("SmallMQTT.SmallSubTopic");
 
                 //报警文字 AlarmLanguage:类型:LanguageCode，字符串语言 LanguageDic:语言:键；没有则为空
                 Dictionary<int, Dictionary<string, string>> AlarmLanguage = new Dictionary<int, Dictionary<string, string>>();
@@ -81,16 +94,19 @@ namespace ControllerHost
                 }
 
                 ArrayList arrLog = new ArrayList();
-                arrLog.Add("启动机台 " + settings["Machine"]);
+                arrLog.Add("启动机台 " + machine);
                 Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "ControllerHost");
 
-                switch (settings["Machine"])
+                switch (machine)
                 {
                     case "SmallScaleMachine":
                         Machine = new SmallScaleMachine(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
                         break;
+                    case "CustomMachine":
+                        Machine = new CustomMachine(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
+                        break;
                     default:
-                        throw new ConfigurationErrorsException("未知的机台：" + settings["Machine"]);
+                        throw new ConfigurationErrorsException("未知的机台：" + machine);
                 }
 
                 app.Run();

@@ -168,7 +168,7 @@ namespace Tests
             string hs = middleScale ? "MiddleDischargeHandshake" : "DischargeHandshake";
             Assert.True(Wait(() => Equals(true, Plc(hs + ".Start")) && Equals(true, Plc(hs + ".Request"))), "PC request");
             Assert.Equal(new object[] { (short)1, (short)2 }, new[] { Plc("DischargeFlag"), Plc("Line") });
-            Assert.True(middleScale ? scale.ScaleProperty.MiddleDischarge : scale.ScaleProperty.Discharge);
+            Assert.True(Wait(() => middleScale ? scale.ScaleProperty.MiddleDischarge : scale.ScaleProperty.Discharge), "discharging");
 
             PlcBits(hs, true, "Receive", "Complete");
             Assert.True(Wait(() => Equals(false, Plc(hs + ".Request"))), "PC request off");

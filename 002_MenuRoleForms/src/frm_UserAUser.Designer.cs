@@ -45,7 +45,7 @@ namespace MenuRole.Forms
             // 
             this.lblUserName.Location = new System.Drawing.Point(18, 22);
             this.lblUserName.Name = "lblUserName";
-            this.lblUserName.Size = new System.Drawing.Size(117, 12);
+            this.lblUserName.Size = new System.Drawing.Size(117, 16);
             this.lblUserName.Text = "用户登录名";
             this.lblUserName.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtUserName.Location = new System.Drawing.Point(142, 18);
@@ -57,7 +57,7 @@ namespace MenuRole.Forms
             // 
             this.lblUserNickName.Location = new System.Drawing.Point(18, 49);
             this.lblUserNickName.Name = "lblUserNickName";
-            this.lblUserNickName.Size = new System.Drawing.Size(117, 12);
+            this.lblUserNickName.Size = new System.Drawing.Size(117, 16);
             this.lblUserNickName.Text = "用户名称";
             this.lblUserNickName.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtUserNickName.Location = new System.Drawing.Point(142, 45);
@@ -69,7 +69,7 @@ namespace MenuRole.Forms
             // 
             this.lblPassword.Location = new System.Drawing.Point(18, 76);
             this.lblPassword.Name = "lblPassword";
-            this.lblPassword.Size = new System.Drawing.Size(117, 12);
+            this.lblPassword.Size = new System.Drawing.Size(117, 16);
             this.lblPassword.Text = "密码";
             this.lblPassword.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtPassword.Location = new System.Drawing.Point(142, 72);
@@ -82,7 +82,7 @@ namespace MenuRole.Forms
             // 
             this.lblNotes.Location = new System.Drawing.Point(18, 103);
             this.lblNotes.Name = "lblNotes";
-            this.lblNotes.Size = new System.Drawing.Size(117, 12);
+            this.lblNotes.Size = new System.Drawing.Size(117, 16);
             this.lblNotes.Text = "备注";
             this.lblNotes.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtNotes.Location = new System.Drawing.Point(142, 99);
@@ -94,7 +94,7 @@ namespace MenuRole.Forms
             // 
             this.lblCardNo.Location = new System.Drawing.Point(18, 130);
             this.lblCardNo.Name = "lblCardNo";
-            this.lblCardNo.Size = new System.Drawing.Size(117, 12);
+            this.lblCardNo.Size = new System.Drawing.Size(117, 16);
             this.lblCardNo.Text = "卡号";
             this.lblCardNo.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtCardNo.Location = new System.Drawing.Point(142, 126);
@@ -106,7 +106,7 @@ namespace MenuRole.Forms
             // 
             this.lblFaceNo.Location = new System.Drawing.Point(18, 157);
             this.lblFaceNo.Name = "lblFaceNo";
-            this.lblFaceNo.Size = new System.Drawing.Size(117, 12);
+            this.lblFaceNo.Size = new System.Drawing.Size(117, 16);
             this.lblFaceNo.Text = "人脸编号";
             this.lblFaceNo.TextAlign = System.Drawing.ContentAlignment.TopRight;
             this.txtFaceNo.Location = new System.Drawing.Point(142, 153);
