@@ -392,9 +392,9 @@ namespace ControllerLib.Business.Component
                         {
                             if (HostScales.Count() > 0)
                             {
-                                // Queued to the WPF dispatcher thread; the foreach loop does not
-                                // wait for this delegate before moving on.
-                                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                                // Run on the WPF dispatcher thread; the loop waits for it, so the
+                                // order and batch are on the model before the alarm row is written.
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     try
                                     {
@@ -415,10 +415,8 @@ namespace ControllerLib.Business.Component
                                     }
                                     catch (Exception ex)
                                     {
-                                        // Errors inside the dispatcher delegate are logged here.
-                                        // They do not reach the outer catch, because that try
-                                        // block has already finished by the time the delegate
-                                        // runs.
+                                        // Errors inside the dispatcher delegate are logged here,
+                                        // so the alarm itself is still shown and stored.
                                         Log.GetIns().WriteErrorLog(ex, Log.LogType.Error);
                                     }
 
@@ -429,7 +427,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (HostScales.Count() > 1)
                             {
-                                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     try
                                     {
@@ -454,7 +452,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (HostScales.Count() > 2)
                             {
-                                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     try
                                     {
@@ -479,7 +477,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (HostScales.Count() > 3)
                             {
-                                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     try
                                     {

@@ -1,10 +1,9 @@
-using ControllerLib.Business.Attributes;
+using MQTTClass;
 using ControllerLib.Business.Component;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Enum;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
-using Controller.Common;
 using ControllerDAL;
 using ControllerModel;
 using Opc.Ua.Reference.Client.Device;
@@ -23,7 +22,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Log = Controller.Common.Log;
+using Log = Common.Log;
 
 namespace ControllerLib.Business.Component
 {

@@ -18,7 +18,7 @@ namespace ControllerLib.Business.Component
 
     using Common;
     using System.Threading.Tasks;
-    using Opc.Ua.Reference.Client.Device.Scales;
+    using MixerAttribute = MonitorJsonFormat.MixerAttribute;
 
     #endregion 引用命名空间
 

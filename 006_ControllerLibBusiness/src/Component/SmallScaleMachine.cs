@@ -388,9 +388,9 @@ namespace ControllerLib.Business.Component
                             if (HostScales.Count() > scaletype-1)
                             {
 
-                                // The scale updates run on the WPF dispatcher through BeginInvoke,
-                                // so this handler does not wait for them.
-                                Application.Current.Dispatcher.BeginInvoke(
+                                // The scale updates run on the WPF dispatcher; the handler waits for
+                                // them, so the alarm row gets the order and batch.
+                                Application.Current.Dispatcher.Invoke(
                                    new Action(
                                        () =>
                                        {
