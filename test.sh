@@ -20,4 +20,4 @@ if [ -f database/schema.sql ]; then
 fi
 dotnet build Program.sln -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll
+MONO_IOMAP=all timeout 1800 xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll

@@ -2365,7 +2365,7 @@ namespace ControllerLib.Business.Component
                     }
                 });
                 arrLog = new ArrayList();
-                arrLog.Add(string.Format("2线工单号{0},1线批次{1}", HandshakeDischareComplete_02.WorkOrderNo, HandshakeDischareComplete_02.Batch));
+                arrLog.Add(string.Format("2线工单号{0},2线批次{1}", HandshakeDischareComplete_02.WorkOrderNo, HandshakeDischareComplete_02.Batch));
                 Common.Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Small");
                 int i = ListWorkOrders.RemoveAll(w => w.WoState == WorkOrderStateEnum.Done && w.WorkOrderNo == HandshakeDischareComplete_02.WorkOrderNo && w.LineNo == HandshakeDischareComplete_02.LineNo);
                 ScaleDischargeRun();
