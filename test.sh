@@ -13,6 +13,7 @@ fi
 pg_ctlcluster 15 main start 2>/dev/null || true
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='program'\"" | grep -q 1 ||
   su postgres -c "psql -qc \"CREATE ROLE program LOGIN PASSWORD 'program'\""
+su postgres -c "psql -qc 'ALTER ROLE program CREATEDB'"   # the mixer lines create their process database
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='program'\"" | grep -q 1 ||
   su postgres -c "psql -qc 'CREATE DATABASE program OWNER program'"
 if [ -f database/schema.sql ]; then

@@ -56,6 +56,8 @@ namespace ControllerHost
                 MachineAttribute.SystemButtonRun = (SRunEnum)Enum.Parse(typeof(SRunEnum), setting("SystemButtonRun"));
                 MachineAttribute.IsContinuousBatch = bool.Parse(setting("IsContinuousBatch"));
                 MachineAttribute.FoolProofing = bool.Parse(setting("FoolProofing"));
+                //ProcessMachine：true 时密炼机用服务器 Num 20，否则 Num 10
+                MachineAttribute.UseHighMixerControl = bool.Parse(setting("UseHighMixerControl"));
 
                 SmallMQTTSetting.IP = setting("SmallMQTT.IP");
                 SmallMQTTSetting.port = int.Parse(setting("SmallMQTT.port"));
@@ -65,7 +67,7 @@ namespace ControllerHost
                 SmallMQTTSetting.SubTopic = setting("SmallMQTT.SubTopic");
                 SmallMQTTSetting.SmallSubTopic = setting("SmallMQTT.SmallSubTopic");
 
-                //报警文字 AlarmLanguage:类型:LanguageCode，字符串语言 LanguageDic:语言:键；没有则为空
+                //报警文字 AlarmLanguage:类型:LanguageCode，字符串语言 LanguageDic:词条代码:语言；没有则为空
                 Dictionary<int, Dictionary<string, string>> AlarmLanguage = new Dictionary<int, Dictionary<string, string>>();
                 Dictionary<string, Hashtable> LanguageDic = new Dictionary<string, Hashtable>();
                 foreach (string key in settings.AllKeys)
@@ -104,6 +106,15 @@ namespace ControllerHost
                         break;
                     case "CustomMachine":
                         Machine = new CustomMachine(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
+                        break;
+                    case "ProcessMachine":
+                        Machine = new ProcessMachine(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
+                        break;
+                    case "CustomMachine2":
+                        Machine = new CustomMachine2(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
+                        break;
+                    case "ProcessMachine2":
+                        Machine = new ProcessMachine2(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
                         break;
                     default:
                         throw new ConfigurationErrorsException("未知的机台：" + machine);

@@ -471,9 +471,10 @@ namespace ControllerLib.Business.Component
                         arrLog.Add("Ready方法执行前");
                         Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.INFO, "Station");
 
-                        // Ready runs only after orders are loaded and the small-scale check has
+                        // Ready and MixerStart run only after orders are loaded and the small-scale check has
                         // passed. Loading stays set on this path.
                         Ready(true);
+                        MixerStart();
 
                         arrLog = new ArrayList();
                         arrLog.Add("Ready方法执行后");

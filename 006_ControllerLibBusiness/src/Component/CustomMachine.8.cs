@@ -550,11 +550,12 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                // Restart only runs when the list is really empty after the delete. The real-time
+                // Restart and MixerReset only run when the list is really empty after the delete. The real-time
                 // order display is cleared every time.
                 if (listWorkOrders.Count == 0)
                 {
                     Restart(true);
+                    MixerReset();
                 }
                 UpdateRealTimeWorkOrder(null);
             }

@@ -1184,9 +1184,14 @@ namespace ControllerLib.Business.Component
                 AlarmModel.MachineID = MachineAttribute.MachineID;
                 if (AlarmItem.Type == "1")
                 {
-                    // The alarm state array is bound to the UI, so it is updated on the dispatcher
-                    // thread and asynchronously. The work order and batch are filled inside that
-                    // same queued action.
+                    // The work order and batch are filled here, before the alarm row is written
+                    // below. The alarm state array is bound to the UI, so it is updated on the
+                    // dispatcher thread and asynchronously.
+                    if (SubScale.MeasuringSection != null)
+                    {
+                        AlarmModel.WorkOrderNo = SubScale.MeasuringSection.WorkOrderNo;
+                        AlarmModel.Batch = SubScale.MeasuringSection.CurrentBatch;
+                    }
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         try
@@ -1196,11 +1201,6 @@ namespace ControllerLib.Business.Component
                             if (SubScale.AlarmStateValues.Count() >= AlarmItem.ServerHandle)
                             {
                                 SubScale.AlarmStateValues[AlarmItem.ServerHandle - 1].Value = (bool)AlarmItem.Value;
-                            }
-                            if (SubScale.MeasuringSection != null)
-                            {
-                                AlarmModel.WorkOrderNo = SubScale.MeasuringSection.WorkOrderNo;
-                                AlarmModel.Batch = SubScale.MeasuringSection.CurrentBatch;
                             }
                         }
                         catch (Exception ex)

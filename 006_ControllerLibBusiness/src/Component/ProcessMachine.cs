@@ -199,6 +199,7 @@ namespace ControllerLib.Business.Component
                 {
                     arrLog = new ArrayList();
                     arrLog.Add($"密炼机工控执行自动排料判断，主磅远端");
+                    Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.OpcData, "Process");
 
                     // Only the first entry of MachineAttribute.Lines is checked.
                     if (ButtonDischargeJudge(MachineAttribute.Lines[0], true))
