@@ -11,6 +11,7 @@ using Npgsql;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
+using static Tests.TestWait;
 
 namespace Tests
 {
@@ -49,13 +50,6 @@ namespace Tests
             var mixer = new MixerEx(systemConfig, new ZJConfig(server), server, words);
             Assert.True(Wait(() => Equals((short)0, Plc("NextFlag"))), "session set up, PLC reset");
             return mixer;
-        }
-
-        static bool Wait(Func<bool> done, int ms = 5000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms) Thread.Sleep(20);
-            return done();
         }
 
         object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Mixer." + name);

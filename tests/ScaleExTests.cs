@@ -12,6 +12,7 @@ using Npgsql;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
+using static Tests.TestWait;
 
 namespace Tests
 {
@@ -75,13 +76,6 @@ namespace Tests
                 new FormulaDetailModel { Sequence = 2, ChannelNo = 4, MaterialNo = "t9s_M2", BarrelNo = 7, SetValue = 1.5m, Speed = 1.2m, Drop = 0.1m, StopValue = 1.4m, OverproofDown = 0.03m, OverproofUp = 0.04m, Inch = 0.01m },
                 new FormulaDetailModel { Sequence = 1, ChannelNo = 3, MaterialNo = "t9s_M1", BarrelNo = 6, SetValue = 12.345m, Speed = 10.5m, Drop = 0.25m, StopValue = 12m, OverproofDown = 0.05m, OverproofUp = 0.06m, Inch = 0.02m } }
         };
-
-        static bool Wait(Func<bool> done, int ms = 5000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms) Thread.Sleep(20);
-            return done();
-        }
 
         object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Scale." + name);
         void Plc(string name, object value) => PlcStandIn.SetValue(num, "ns=2;s=Scale." + name, value);

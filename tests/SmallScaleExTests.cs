@@ -9,6 +9,7 @@ using MQTTClass;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
+using static Tests.TestWait;
 
 namespace Tests
 {
@@ -69,13 +70,6 @@ namespace Tests
         }
 
         MFormulaDetail Detail(SmallScaleEx scale, int seq) => scale.CurrentWorkOrder.ListScales[0].ListFormulaDetails.Single(d => d.Sequence == seq);
-
-        static bool Wait(Func<bool> done, int ms = 5000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms) Thread.Sleep(20);
-            return done();
-        }
 
         object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Scale." + name);
         void Plc(string name, object value) => PlcStandIn.SetValue(num, "ns=2;s=Scale." + name, value);
