@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Xml.Serialization;
 using Common;
@@ -17,7 +20,8 @@ namespace ControllerHost
 {
     /// <summary>
     /// 控制器的启动：读 App.config 的设定与程序目录下 Servers.xml 的 OPC 服务器清单，
-    /// 建立设定 "Machine" 所指的机台，运行 WPF Application（机台类用 Application.Current 的 Dispatcher）
+    /// 建立设定 "Machine" 所指的机台，运行 WPF Application（机台类用 Application.Current 的 Dispatcher）；
+    /// 操作员在控制台输入命令（见 Command）
     /// </summary>
     public static class Program
     {
@@ -110,9 +114,6 @@ namespace ControllerHost
                     case "ProcessMachine":
                         Machine = new ProcessMachine(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
                         break;
-                    case "CustomMachine2":
-                        Machine = new CustomMachine2(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
-                        break;
                     case "ProcessMachine2":
                         Machine = new ProcessMachine2(systemConfig, OpcServers, AlarmLanguage, LanguageDic);
                         break;
@@ -120,12 +121,55 @@ namespace ControllerHost
                         throw new ConfigurationErrorsException("未知的机台：" + machine);
                 }
 
+                //控制台的每行命令在 Application 的 Dispatcher 上执行；有返回值则输出，出错输出一行，继续读
+                new Thread(() =>
+                {
+                    string line;
+                    while ((line = Console.ReadLine()) != null)
+                    {
+                        try
+                        {
+                            object result = app.Dispatcher.Invoke(() => Command(line));
+                            if (result != null) Console.WriteLine(result);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine((ex.InnerException ?? ex).Message);
+                        }
+                    }
+                }) { IsBackground = true }.Start();
+
                 app.Run();
             }
             catch (Exception ex)
             {
                 Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
             }
+        }
+
+        /// <summary>
+        /// 一行命令 "名称 参数…"：名称为 MachineAttribute 的公开静态成员时设定其值（如 "SystemButtonRun Start"，画面按钮所设），
+        /// 否则调用运行中机台的同名公开方法（如 "SystemStart"、"Restart true"），参数转为方法的参数类型，省略的可选参数取默认值
+        /// </summary>
+        public static object Command(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return null;
+            Func<Type, string, object> convert = (type, text) => TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+            MemberInfo member = typeof(MachineAttribute).GetMember(words[0], BindingFlags.Public | BindingFlags.Static).FirstOrDefault();
+            if (member is FieldInfo field && words.Length == 2)
+                field.SetValue(null, convert(field.FieldType, words[1]));
+            else if (member is PropertyInfo property && words.Length == 2)
+                property.SetValue(null, convert(property.PropertyType, words[1]));
+            else
+            {
+                MethodInfo method = Machine.GetType().GetMethods().FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Length >= words.Length - 1
+                    && m.GetParameters().Skip(words.Length - 1).All(p => p.IsOptional))
+                    ?? throw new MissingMemberException(Machine.GetType().Name, line);
+                return method.Invoke(Machine, method.GetParameters().Select((p, i) => i < words.Length - 1 ? convert(p.ParameterType, words[i + 1]) : p.DefaultValue).ToArray());
+            }
+            return null;
         }
     }
 }
