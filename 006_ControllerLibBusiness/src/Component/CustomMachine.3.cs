@@ -415,6 +415,7 @@ namespace ControllerLib.Business.Component
                         // RefreshCurrentBatchFormula uses the first InProduction order, so the
                         // order of listWorkOrders decides which formula is shown.
                         RefreshCurrentBatchFormula();
+                        MixerStart();
                         // Weighing starts only when at least one work order is listed.
                         WeighRun(); // 启动称重
                     }
@@ -600,6 +601,7 @@ namespace ControllerLib.Business.Component
                                     WorkOrder.Call = true;
                                     WorkOrder.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     RefreshCurrentBatchFormula();
+                                    MixerStart();
                                     WeighRun();
                                 }
                                 else
@@ -635,6 +637,7 @@ namespace ControllerLib.Business.Component
                                     WorkOrder.Call = true;
                                     WorkOrder.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     RefreshCurrentBatchFormula();
+                                    MixerStart();
                                     WeighRun();
                                 }
                                 else

@@ -103,6 +103,7 @@ namespace ControllerLib.Business.Component
                                     workorder.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     //获取配方
                                     RefreshCurrentBatchFormula();
+                                    MixerStart();
 
                                     //开始称量
                                     WeighRun();
@@ -146,6 +147,7 @@ namespace ControllerLib.Business.Component
                                     workorderTwo.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     //获取配方
                                     RefreshCurrentBatchFormula();
+                                    MixerStart();
                                     //开始称量
                                     WeighRun();
                                 }

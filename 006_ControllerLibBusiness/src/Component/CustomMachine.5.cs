@@ -173,6 +173,7 @@ namespace ControllerLib.Business.Component
                             lineWork.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                             //开始称量
                             RefreshCurrentBatchFormula();
+                            MixerStart();
                             WeighRun();
                         }
                     }
@@ -471,10 +472,9 @@ namespace ControllerLib.Business.Component
                         arrLog.Add("Ready方法执行前");
                         Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.INFO, "Station");
 
-                        // Ready and MixerStart run only after orders are loaded and the small-scale check has
+                        // Ready runs only after orders are loaded and the small-scale check has
                         // passed. Loading stays set on this path.
                         Ready(true);
-                        MixerStart();
 
                         arrLog = new ArrayList();
                         arrLog.Add("Ready方法执行后");
