@@ -456,8 +456,9 @@ namespace ControllerLib.Business.Component
 
 
                         // Only the first order's small formulas decide whether the small-scale
-                        // system has to be online.
-                        if (listWorkOrders.FirstOrDefault().SmallFormulaModels.Count > 0)
+                        // system has to be online. With several lines the list is still empty
+                        // here (orders come with the calls), so there is nothing to check.
+                        if (listWorkOrders.FirstOrDefault()?.SmallFormulaModels.Count > 0)
                         {
                             if (!SmallSystemJudge())
                             {
