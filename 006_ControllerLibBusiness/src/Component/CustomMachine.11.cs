@@ -540,9 +540,9 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                // This returns true only when MQTT is connected and GetSmallSystem returns the
-                // enum value 3.
-                if (this.SystemState.MQTTConnect && this.SmallSystemState.GetSmallSystem() == (MQTTClass.SRunEnum)3)
+                // This returns true only when MQTT is connected and GetSmallSystem returns Auto
+                // (the state in which the send loops publish) or the enum value 3 (Running).
+                if (this.SystemState.MQTTConnect && this.SmallSystemState.GetSmallSystem() is MQTTClass.SRunEnum.Auto or (MQTTClass.SRunEnum)3)
                 {
                     return true;
                 }
