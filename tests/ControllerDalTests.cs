@@ -38,6 +38,7 @@ namespace Tests
             Sql(@"DELETE FROM ""WorkOrderCompletion"" WHERE ""WorkOrderNo"" LIKE 't9\_%'");
             Sql(@"DELETE FROM ""FormulaDetail"" WHERE ""FormulaNo"" LIKE 't9\_%'");
             Sql(@"DELETE FROM ""WorkOrder"" WHERE ""WorkOrderNo"" LIKE 't9\_%'");
+            Sql(@"DELETE FROM ""BucketStock"" WHERE ""MaterialNo"" LIKE 't9\_%'");
         }
 
         static object Sql(string sql)
@@ -90,11 +91,12 @@ namespace Tests
         }
 
         [Fact]
-        public void AddWeighingRecord_ShowsInTheReportAndCountsToFinishWeight()
+        public void AddWeighingRecord_ShowsInTheReport_CountsToFinishWeight_AndTakesStockOutOfTheBucket()
         {
+            Sql(@"INSERT INTO ""BucketStock"" (""AreaNo"", ""BucketNo"", ""MaterialNo"", ""PartName"", ""Qty2"") VALUES ('1', '901', 't9_M1', 'M1', 100), ('1', '902', 't9_M3', 'M3', 100)");
             new WeighingRecord(ConnString).AddWeighingRecord(new List<WeighingRecordModel>
             {
-                new WeighingRecordModel { WorkOrderNo = "t9_WO1", Batch = 2, StepNo = 1, MaterialNo = "t9_M1", ScaleNo = "1", WeighingValue = 10.5, StartTime = "2024-01-01 08:00:00.000" },
+                new WeighingRecordModel { WorkOrderNo = "t9_WO1", Batch = 2, StepNo = 1, MaterialNo = "t9_M1", ScaleNo = "1", BucketNo = 901, WeighingValue = 10.5, StartTime = "2024-01-01 08:00:00.000" },
                 new WeighingRecordModel { WorkOrderNo = "t9_WO1", Batch = 2, StepNo = 1, MaterialNo = "t9_S1", ScaleNo = "5", WeighingValue = 2.25 }
             }, false);
 
@@ -104,6 +106,9 @@ namespace Tests
             Assert.Equal(new object[] { "t9_WO1", "t9L", "t9_F1", 2, 10.5, 2.25 },
                 new[] { row["WorkOrderNo"], row["LineID"], row["FormulaCode"], row["Batch"], row["t9_M1"], row["t9_S1"] });
             Assert.Equal(12.75, Sql(@"SELECT ""FinishWeight"" FROM ""WorkOrder"" WHERE ""WorkOrderNo"" = 't9_WO1'"));
+            // only the bucket weighed from loses stock, as the line's stock list (GetBucketStock) then shows
+            DataRow[] stock = new BucketStock(ConnString).GetBucketStock().Select("MaterialNo LIKE 't9_*'");
+            Assert.Equal(new object[] { 89.5, 100.0 }, stock.Select(r => r["Qty2"]));
         }
     }
 }
