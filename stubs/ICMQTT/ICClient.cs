@@ -1,5 +1,5 @@
 // Stand-in for the maker's MQTT client ICMQTT.ICClient (which sat on MQTTnet): speaks MQTT 3.1.1 over TCP
-// itself. Connects by itself, subscribes subTopic, reconnects after a drop.
+// itself. Connects by itself (shortly after construction), subscribes subTopic, reconnects after a drop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,8 @@ namespace ICMQTT
         public event AsyncCompleteEventHandler2 MessageReceived2;
 
         private const ushort KeepAliveSeconds = 60;
+        /// <summary>首次连接前稍候，调用者在构造之后才挂上 Connected 的处理</summary>
+        private const int FirstConnectMilliseconds = 100;
         private readonly ClientOptions options;
         private readonly string subTopic;
         private Stream stream;
@@ -54,6 +56,7 @@ namespace ICMQTT
         /// <summary>连接、订阅、接收；断开后 5 秒重连</summary>
         private void Run()
         {
+            Thread.Sleep(FirstConnectMilliseconds);
             while (true)
             {
                 bool connected = false;
