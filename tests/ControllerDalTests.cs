@@ -8,8 +8,8 @@ using ControllerDAL;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Model;
 using ControllerModel;
-using Npgsql;
 using Xunit;
+using static Tests.TestHelpers;
 
 namespace Tests
 {
@@ -39,16 +39,6 @@ namespace Tests
             Sql(@"DELETE FROM ""FormulaDetail"" WHERE ""FormulaNo"" LIKE 't9\_%'");
             Sql(@"DELETE FROM ""WorkOrder"" WHERE ""WorkOrderNo"" LIKE 't9\_%'");
             Sql(@"DELETE FROM ""BucketStock"" WHERE ""MaterialNo"" LIKE 't9\_%'");
-        }
-
-        static object Sql(string sql)
-        {
-            using (var conn = new NpgsqlConnection(ConnString))
-            using (var cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
         }
 
         List<FormulaDetailModel> Pending() =>

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Npgsql;
 using Xunit;
+using static Tests.TestHelpers;
 
 namespace Tests
 {
@@ -27,53 +26,6 @@ namespace Tests
             Sql("DELETE FROM sys_user WHERE username LIKE 't3\\_%'");
             Sql("DELETE FROM sys_usergroup WHERE groupno LIKE 't3\\_%'");
         }
-
-        static object Sql(string sql, params object[] args)
-        {
-            var cfg = ConfigurationManager.AppSettings;
-            using (var conn = new NpgsqlConnection(string.Format(cfg["connstring"], cfg["DBIP"], 15)))
-            using (var cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("p" + i, args[i]);
-                return cmd.ExecuteScalar();
-            }
-        }
-
-        /// <summary>
-        /// Runs act; a timer answers every message box it shows with Yes/OK (their texts are returned) and hands the
-        /// first other modal dialog to onDialog. After 30 s every modal form is closed, so nothing blocks.
-        /// </summary>
-        static List<string> Run(Action act, Action<Form> onDialog = null)
-        {
-            var texts = new List<string>();
-            int ticks = 0;
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                ticks++;
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.DialogResult == DialogResult.None).ToArray())
-                {
-                    var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (text != null || ticks > 300)
-                    {
-                        texts.Add(text != null ? (string)text.GetValue(f) : "timeout: " + f.Name);
-                        f.DialogResult = DialogResult.Yes;
-                    }
-                    else if (onDialog != null)
-                    {
-                        var d = onDialog;
-                        onDialog = null;
-                        f.BeginInvoke(new Action(() => d(f)));
-                    }
-                }
-            };
-            timer.Start();
-            try { act(); } finally { timer.Dispose(); }
-            return texts;
-        }
-
-        static T Find<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
 
         static Form Open(params string[] args)
         {

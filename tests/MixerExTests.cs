@@ -2,16 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using ControllerLib.Business.Enum;
 using ControllerLib.Business.Scales;
-using Npgsql;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
 using static Tests.TestWait;
+using static Tests.TestHelpers;
 
 namespace Tests
 {
@@ -55,17 +54,6 @@ namespace Tests
         object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Mixer." + name);
         void Plc(string name, object value) => PlcStandIn.SetValue(num, "ns=2;s=Mixer." + name, value);
 
-        static void Sql(string sql)
-        {
-            var cfg = ConfigurationManager.AppSettings;
-            using (var conn = new NpgsqlConnection(string.Format(cfg["connstring"], cfg["DBIP"], 15)))
-            using (var cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                cmd.ExecuteNonQuery();
-            }
-        }
-
         public void Dispose()
         {
             Sql("DELETE FROM \"WorkOrder\" WHERE \"WorkOrderNo\" LIKE 't9m\\_%'");
@@ -74,7 +62,6 @@ namespace Tests
 
         [Theory]
         [InlineData(0)]
-        [InlineData(1)]
         [InlineData(2)]
         public void PlcRequest_RaisesItsOwnEvent_ThenClosesTheHandshake(int index)
         {

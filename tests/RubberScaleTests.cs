@@ -1,10 +1,9 @@
-using System.Diagnostics;
-using System.Threading;
 using ControllerLib.Business.Enum;
 using ControllerLib.Business.Scales;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
+using static Tests.TestWait;
 
 namespace Tests
 {
@@ -24,13 +23,7 @@ namespace Tests
             var scale = new RubberScale(new RubberScaleAttribute { ScaleType = ScaleTypeEnum.RubberScale }, new OpcuaConfig(server), server);
 
             // the session connects in the background; until then a discharge is only logged
-            var sw = Stopwatch.StartNew();
-            while (!Equals(true, PlcStandIn.GetValue(380, "ns=2;s=DischargeFlag.Flag")) && sw.ElapsedMilliseconds < 5000)
-            {
-                scale.DischargeStart();
-                Thread.Sleep(50);
-            }
-            Assert.Equal(true, PlcStandIn.GetValue(380, "ns=2;s=DischargeFlag.Flag"));
+            Assert.True(Wait(() => { scale.DischargeStart(); return Equals(true, PlcStandIn.GetValue(380, "ns=2;s=DischargeFlag.Flag")); }));
         }
     }
 }

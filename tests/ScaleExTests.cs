@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using ControllerLib.Business.Convert;
 using ControllerLib.Business.Enum;
 using ControllerLib.Business.Model;
 using ControllerLib.Business.Scales;
-using Npgsql;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
 using Xunit;
 using static Tests.TestWait;
+using static Tests.TestHelpers;
 
 namespace Tests
 {
@@ -21,20 +20,11 @@ namespace Tests
     /// and, in the event handlers, the part of CustomMachine that answers. Each test has its own server Num.
     /// Weighing records written here have work orders starting with "t9s_" and are removed afterwards.
     /// </summary>
-    public class ScaleExTests : IDisposable
+    public class ScaleExTests : ScalePlcTests, IDisposable
     {
         static int lastNum = 290;
-        readonly int num = Interlocked.Increment(ref lastNum);
-        static readonly string[] FormulaNames = { "Channel", "SetValue", "Speed", "Drop", "Stop", "OverproofDown", "OverproofUp", "Inch" };
 
-        static Item It(int handle, string name, int seq = 0, int bytes = 0, int digits = 0) =>
-            new Item { ClientHandle = handle, ServerHandle = seq, NodeId = "ns=2;s=Scale." + name + (seq > 0 ? seq.ToString() : ""), Name = name, Byte = bytes, DecimalDigit = digits };
-
-        static Group Hs(string name, int first) => new Group
-        {
-            Name = name, Num = 1,
-            Items = new[] { "Start", "Request", "Receive", "Complete" }.Select((b, i) => It(first + i, name + "." + b)).ToList()
-        };
+        public ScaleExTests() : base(Interlocked.Increment(ref lastNum)) { }
 
         /// <summary>The scale's server as ControllerHost's Servers.xml describes it (two sequences).</summary>
         static Server MakeServer(int num)
@@ -77,22 +67,7 @@ namespace Tests
                 new FormulaDetailModel { Sequence = 1, ChannelNo = 3, MaterialNo = "t9s_M1", BarrelNo = 6, SetValue = 12.345m, Speed = 10.5m, Drop = 0.25m, StopValue = 12m, OverproofDown = 0.05m, OverproofUp = 0.06m, Inch = 0.02m } }
         };
 
-        object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Scale." + name);
-        void Plc(string name, object value) => PlcStandIn.SetValue(num, "ns=2;s=Scale." + name, value);
-        void PlcBits(string group, bool value, params string[] bits) { foreach (string b in bits) Plc(group + "." + b, value); }
-
         public void Dispose() => Sql("DELETE FROM \"WeighingRecord\" WHERE \"WorkOrderNo\" LIKE 't9s\\_%'");
-
-        static object Sql(string sql)
-        {
-            var cfg = ConfigurationManager.AppSettings;
-            using (var conn = new NpgsqlConnection(string.Format(cfg["connstring"], cfg["DBIP"], 15)))
-            using (var cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
 
         [Fact]
         public void MeasurementStart_WritesTheFlag_ThenTheFormulaHandshakeWritesTheMeasuringSection()

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using ControllerLib.Business.Enum;
@@ -17,20 +15,11 @@ namespace Tests
     /// 006 SmallScaleEx (one small-material scale) against the in-memory PLC; the test plays the PLC.
     /// Every test has its own server Num, since the stand-in's table and the scale's subscription live on.
     /// </summary>
-    public class SmallScaleExTests
+    public class SmallScaleExTests : ScalePlcTests
     {
         static int lastNum = 190;
-        readonly int num = Interlocked.Increment(ref lastNum);
-        static readonly string[] FormulaNames = { "Channel", "SetValue", "Speed", "Drop", "Stop", "OverproofDown", "OverproofUp", "Inch" };
 
-        static Item It(int handle, string name, int seq = 0, int bytes = 0, int digits = 0, string type = "") =>
-            new Item { ClientHandle = handle, ServerHandle = seq, NodeId = "ns=2;s=Scale." + name + (seq > 0 ? seq.ToString() : ""), Name = name, Type = type, Byte = bytes, DecimalDigit = digits };
-
-        static Group Hs(string name, int first) => new Group
-        {
-            Name = name, Num = 1,
-            Items = new[] { "Start", "Request", "Receive", "Complete" }.Select((b, i) => It(first + i, name + "." + b)).ToList()
-        };
+        public SmallScaleExTests() : base(Interlocked.Increment(ref lastNum)) { }
 
         /// <summary>The scale's server as ControllerHost's Servers.xml describes it (three sequences).</summary>
         static Server MakeServer(int num)
@@ -70,10 +59,6 @@ namespace Tests
         }
 
         MFormulaDetail Detail(SmallScaleEx scale, int seq) => scale.CurrentWorkOrder.ListScales[0].ListFormulaDetails.Single(d => d.Sequence == seq);
-
-        object Plc(string name) => PlcStandIn.GetValue(num, "ns=2;s=Scale." + name);
-        void Plc(string name, object value) => PlcStandIn.SetValue(num, "ns=2;s=Scale." + name, value);
-        void PlcBits(string group, bool value, params string[] bits) { foreach (string b in bits) Plc(group + "." + b, value); }
 
         [Fact]
         public void FormulaDownload_WritesTheOrdersMaterials_ThenClosesTheHandshake()

@@ -4,12 +4,11 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Npgsql;
 using Xunit;
+using static Tests.TestHelpers;
 
 namespace Tests
 {
@@ -38,19 +37,6 @@ namespace Tests
             Sql("DELETE FROM \"Shifts\" WHERE \"ShiftName\" LIKE 't4\\_%'");
         }
 
-        static object Sql(string sql)
-        {
-            var cfg = ConfigurationManager.AppSettings;
-            using (var conn = new NpgsqlConnection(string.Format(cfg["connstring"], cfg["DBIP"], 15)))
-            using (var cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
-
-        static T Find<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
-
         /// <summary>Pumps messages until the query started by the last action has refilled the grid.</summary>
         static void WaitQuery(Form f)
         {
@@ -69,30 +55,6 @@ namespace Tests
             Find<Button>(f, "btnQuery").PerformClick();
             WaitQuery(f);
             return f;
-        }
-
-        /// <summary>Runs act; a timer closes every message box it shows (their texts are returned), then any modal form after 30 s.</summary>
-        static List<string> Run(Action act)
-        {
-            var texts = new List<string>();
-            int ticks = 0;
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                ticks++;
-                foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.Modal && m.DialogResult == DialogResult.None).ToArray())
-                {
-                    var text = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (text != null || ticks > 300)
-                    {
-                        texts.Add(text != null ? (string)text.GetValue(m) : "timeout: " + m.Name);
-                        m.DialogResult = DialogResult.OK;
-                    }
-                }
-            };
-            timer.Start();
-            try { act(); } finally { timer.Dispose(); }
-            return texts;
         }
 
         static List<string> Rows(Form f) => Find<DataGridView>(f, "dgvWeighing").Rows.Cast<DataGridViewRow>()
