@@ -73,12 +73,15 @@ namespace Tests
         }
 
         [Fact]
-        public void ResetPassword_StoresMd5Of1234()
+        public void ResetPassword_StoresMd5OfTheShownPassword_NewEachReset()
         {
             using (Form f = Open("MI051301", "t3_login"))
             {
-                Assert.Equal(new[] { "密码重设成功" }, RightClickMenu(f, "t3_other", "tsmiUserResetPwd"));
-                Assert.Equal(Sql("SELECT md5('1234')"), Password("t3_other"));
+                string reset() => RightClickMenu(f, "t3_other", "tsmiUserResetPwd").Single().Substring("密码重设成功：".Length);
+                string first = reset(), second = reset();
+                Assert.Equal(Sql("SELECT md5(@p0)", second), Password("t3_other"));
+                Assert.NotEqual(first, second);
+                Assert.NotEqual("1234", second);
                 Assert.Equal("x", Password("t3_login"));
             }
         }

@@ -233,12 +233,14 @@ namespace MenuRole.Forms
                     return;
                 }
 
-                string strDefaultPwd = "1234";
+                byte[] bytPwd = new byte[6];
+                using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider()) rng.GetBytes(bytPwd);
+                string strDefaultPwd = Convert.ToBase64String(bytPwd);  //每次重设各取一个随机密码，告知管理员
                 string strUserName = dgvUser.SelectedRows[0].Cells["UserName"].Value.ToString().Trim();
 
                 if (b_Login.ResetPassword(strUserName, CryptionCommon.MD5(strDefaultPwd)))
                 {
-                    string strMsg = GetWordByCode("W0645", "密码重设成功");
+                    string strMsg = GetWordByCode("W0645", "密码重设成功") + "：" + strDefaultPwd;
                     MessageBox.Show(strMsg);
                     _AddCompleteUser(strUserName);
                 }
