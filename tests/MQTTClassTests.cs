@@ -44,7 +44,7 @@ namespace Tests
             int removed = list.RemoveAll(w => w.WorkOrderNo == "B");
             list.Add(first);
             list.Clear();
-            Assert.Equal(new[] { "insert A 1", "insert B 2", "delete A 0", "all", "insert A 1", "clear" }, events);
+            Assert.Equal(new[] { "insert A 0", "insert B 1", "delete A 0", "all", "insert A 0", "clear" }, events);
             Assert.Equal(1, removed);
             Assert.Empty(list);
         }

@@ -23,9 +23,7 @@ namespace MQTTClass
             base.Add(item);
             if (OnInsert != null)
             {
-                // The index reported is Count after the add, so the first item added to an empty
-                // list arrives with Index 1.
-                OnInsert(this, new NListEventArgs<T>(item, this.Count));//触发事件
+                OnInsert(this, new NListEventArgs<T>(item, this.Count - 1));//触发事件
             }
         }
         //重写Insert方法，实现插入时立刻返回插入后结果
@@ -97,7 +95,8 @@ namespace MQTTClass
         public new void AddRange(IEnumerable<T> collection)
         {
             // Appended items get their real indexes. For example, three items added to a list of
-            // two report 2, 3 and 4. The collection is enumerated twice.
+            // two report 2, 3 and 4.
+            collection = collection.ToList();
             var position = this.Count;
             base.AddRange(collection);
             foreach (var next in collection)
@@ -112,6 +111,7 @@ namespace MQTTClass
 
         public new void InsertRange(int index, IEnumerable<T> collection)
         {
+            collection = collection.ToList();
             base.InsertRange(index, collection);
             foreach (var next in collection)
             {
