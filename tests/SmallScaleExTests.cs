@@ -37,7 +37,7 @@ namespace Tests
             groups.Add(new Group
             {
                 Name = "ConduitWeighing", Num = 1,
-                Items = Enumerable.Range(1, 3).SelectMany(s => new[] { It(2000 + 10 * s, "Weight", s, 2, 2), It(2001 + 10 * s, "HighSpeed", s, 1), It(2002 + 10 * s, "LowSpeed", s, 1) }).ToList()
+                Items = Enumerable.Range(1, 3).SelectMany(s => new[] { It(2000 + 10 * s, "Weight", s, 2, 2), It(2001 + 10 * s, "HighSpeed", s, 1, 1), It(2002 + 10 * s, "LowSpeed", s, 1) }).ToList()
             });
             return new Server { Num = num, CommType = 0, Name = "Small_01", Groups = groups };
         }
@@ -88,7 +88,7 @@ namespace Tests
             for (int s = 1; s <= 3; s++)
             {
                 if (s != unset) Plc("Weight" + s, 1000 * s + 234);
-                Plc("HighSpeed" + s, (short)(10 + s));
+                Plc("HighSpeed" + s, (short)(105 + 10 * s));   // DecimalDigit 1: 11.5 and 12.5 s, cut to 11 and 12
                 Plc("LowSpeed" + s, (short)s);
             }
             PlcBits("DataUpload", true, "Start", "Request");

@@ -133,17 +133,18 @@ namespace ControllerLib.Business.Component
                 AlarmModels.OnInsert += AlarmModels_OnChange;
                 AlarmModels.OnDelete += AlarmModels_OnChange;
                 #region 跑馬燈資料設定
-                // A null or empty config, or one missing either key, keeps 1920 and 96.
+                // A null or empty config, one missing either key, or a value that is not a number
+                // keeps 1920 and 96.
                 if (systemConfig != null && systemConfig.Count > 0)
                 {
                     if (systemConfig.ContainsKey("AlarmInitialPosition") && systemConfig.ContainsKey("AlarmMovingSpeed"))
                     {
                         var AlarmInitialPosition = 1920d;
-                        double.TryParse(systemConfig["AlarmInitialPosition"].ToString(), out AlarmInitialPosition);
-                        FromStation = AlarmInitialPosition;
+                        if (double.TryParse(systemConfig["AlarmInitialPosition"].ToString(), out AlarmInitialPosition))
+                            FromStation = AlarmInitialPosition;
                         var AlarmMovingSpeed = 96;
-                        int.TryParse(systemConfig["AlarmMovingSpeed"].ToString(), out AlarmMovingSpeed);
-                        WidthSpeed = AlarmMovingSpeed;
+                        if (int.TryParse(systemConfig["AlarmMovingSpeed"].ToString(), out AlarmMovingSpeed))
+                            WidthSpeed = AlarmMovingSpeed;
                     }
                 }
                 #endregion

@@ -248,8 +248,8 @@ namespace ControllerLib.Business.Component
                 arrLog = new System.Collections.ArrayList();
                 arrLog.Add(String.Format("小料排料完成 开始信号， Start-{0}，Request-{1} ", SmallDischargeComplete.Start, SmallDischargeComplete.Request));
                 Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.Control, "Small");
-                var ScaleFormulaModels = listWorkOrders[0].ScaleFormulaModels.Where(st => st.ScaleType == ScaleTypeEnum.HostScale ).FirstOrDefault();
-                int currBatch = ScaleFormulaModels.CurrentBatch;
+                var ScaleFormulaModels = listWorkOrders != null && listWorkOrders.Count > 0 ? listWorkOrders[0].ScaleFormulaModels.Where(st => st.ScaleType == ScaleTypeEnum.HostScale ).FirstOrDefault() : null;
+                int currBatch = ScaleFormulaModels != null ? ScaleFormulaModels.CurrentBatch : 0;
                 if (listWorkOrders != null && listWorkOrders.Count > 0 && listWorkOrders[0].SmallFormulaModels != null && listWorkOrders[0].SmallFormulaModels.Count > 0)
                 {
                     // The work order number, batch and line are filled in before Start and Request

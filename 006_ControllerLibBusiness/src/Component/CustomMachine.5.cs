@@ -499,6 +499,7 @@ namespace ControllerLib.Business.Component
             catch (Exception ex)
             {
                 Common.Log.GetIns().WriteErrorLog(ex, Common.Log.LogType.ERROR);
+                SystemState.Loading = false;
             }
         }
 

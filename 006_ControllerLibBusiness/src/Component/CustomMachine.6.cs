@@ -343,7 +343,7 @@ namespace ControllerLib.Business.Component
         {
             // Drives handles 1 to 8 for two lines. Line A uses Lines[0] and line B uses Lines[1],
             // and both exist because this builder runs only when Lines has more than one entry.
-            // Other handles produce no write.
+            // Handles 9 and 10 mirror SystemState.PCError into the error light and buzzer.
             List<Item> items = new List<Item>();
             try
             {
@@ -459,6 +459,18 @@ namespace ControllerLib.Business.Component
                                 }
                             }
 
+                            break;
+                        case 9:
+                            if (SystemState.PCError != SystemState.Light)
+                            {
+                                items.Add(new Item() { ClientHandle = v.ClientHandle, NodeId = v.NodeId, Value = SystemState.PCError });
+                            }
+                            break;
+                        case 10:
+                            if (SystemState.PCError != SystemState.Buzzer)
+                            {
+                                items.Add(new Item() { ClientHandle = v.ClientHandle, NodeId = v.NodeId, Value = SystemState.PCError });
+                            }
                             break;
                         default:
                             break;

@@ -49,11 +49,11 @@ namespace ControllerLib.Business.Component
                                 SerialNo = intIndex.ToString(),
                                 WorkOrderNo = dr["WorkOrderNo"].ToString(),
                                 FormulaNo = dr["ProductNo"].ToString(),
-                                Batch = dr["TargetBatchNum"] != null ? System.Convert.ToInt32(dr["TargetBatchNum"].ToString()) : 0,//配方批次
-                                TargetBatch = dr["BatchNum"] != null ? System.Convert.ToInt32(dr["BatchNum"].ToString()) : 0,//实际完成批次
-                                OrderState = dr["OrderState"] != null ? System.Convert.ToInt32(dr["OrderState"].ToString()) : 0,
-                                OrderWeight = dr["OrderWeight"] != null ? (decimal)double.Parse(dr["OrderWeight"].ToString()) : 0,
-                                FinishWeight = dr["FinishWeight"] != null ? (decimal)double.Parse(dr["FinishWeight"].ToString()) : 0,
+                                Batch = dr["TargetBatchNum"] != DBNull.Value ? System.Convert.ToInt32(dr["TargetBatchNum"].ToString()) : 0,//配方批次
+                                TargetBatch = dr["BatchNum"] != DBNull.Value ? System.Convert.ToInt32(dr["BatchNum"].ToString()) : 0,//实际完成批次
+                                OrderState = dr["OrderState"] != DBNull.Value ? System.Convert.ToInt32(dr["OrderState"].ToString()) : 0,
+                                OrderWeight = dr["OrderWeight"] != DBNull.Value ? (decimal)double.Parse(dr["OrderWeight"].ToString()) : 0,
+                                FinishWeight = dr["FinishWeight"] != DBNull.Value ? (decimal)double.Parse(dr["FinishWeight"].ToString()) : 0,
                                 LineNo = dr["LineID"].ToString()
                             };
                             ScheduleModels.Add(workOrderModel);
@@ -90,7 +90,7 @@ namespace ControllerLib.Business.Component
                                 BucketNo = dr["BucketNo"] != null ? dr["BucketNo"].ToString() : "",
                                 MaterialNo = dr["MaterialNo"] != null ? dr["MaterialNo"].ToString() : "",
                                 MaterialName = dr["PartName"] != null ? dr["PartName"].ToString() : "",
-                                MaterialStock = double.Parse(dr["Qty2"] != null ? dr["Qty2"].ToString() : "0").ToString()
+                                MaterialStock = double.Parse(dr["Qty2"] != DBNull.Value ? dr["Qty2"].ToString() : "0").ToString()
                             };
                             BucketStockModels.Add(bucketStockModel);
                         }
@@ -186,7 +186,7 @@ namespace ControllerLib.Business.Component
                 {
                     string[] servers = systemConfig["RemoteDBIP"].ToString().Split(':');
                     string strIP = String.IsNullOrEmpty(servers[0]) ? "127.0.0.1" : servers[0];
-                    string strPort = String.IsNullOrEmpty(servers[1]) ? "80" : servers[1];
+                    string strPort = servers.Length < 2 || String.IsNullOrEmpty(servers[1]) ? "80" : servers[1];
                     bool DatabaseConnectionOK = !CommonFunction.GetIPLinkState(strIP);
 
                     // The alarm group is written only when the result differs from the stored
@@ -198,8 +198,9 @@ namespace ControllerLib.Business.Component
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                Log.GetIns().WriteErrorLog(exc, Common.Log.LogType.数据库运行日志);
             }
         }
         #endregion

@@ -515,9 +515,9 @@ namespace ControllerLib.Business.Component
             }
             catch (Exception e)
             {
-                // The exception is not rethrown, so the caller always gets an object, possibly
-                // only partly built.
+                // Logged and rethrown, so the caller never gets a partly built machine.
                 Log.GetIns().WriteErrorLog(e, Log.LogType.Machine);
+                throw;
             }
         }
 

@@ -684,7 +684,7 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add("复位交握完成");
                 Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Station");
-                if (HostScales.Count() > 0)
+                if (HostScales.Count() > 0 && HostScales[0] != null)
                 {
                     HostScales[0].ScaleProperty.TankNo = "";
                     HostScales[0].ScaleProperty.MaterialNo = "";
@@ -917,7 +917,7 @@ namespace ControllerLib.Business.Component
             {
                 // Scales are matched to work order entries by the numeric value of ScaleType
                 // against ScaleNo.
-                SmallScaleEx scale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
+                SmallScaleEx scale = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
                 MWorkOrder workOrder = ListWorkOrders.Where(w => w.WoState == WorkOrderStateEnum.Production).FirstOrDefault();
                 if (workOrder != null && workOrder.ListScales != null)
                 {
@@ -1072,7 +1072,7 @@ namespace ControllerLib.Business.Component
                             RefreshWorkOrderList();
                             foreach (MScale ScaleItem in CurrentWorkOrder.ListScales)
                             {
-                                SmallScaleEx scale = HostScales.Where(sp => (int)sp.ScaleProperty.ScaleType == ScaleItem.ScaleNo).FirstOrDefault();
+                                SmallScaleEx scale = HostScales.Where(sp => sp != null && (int)sp.ScaleProperty.ScaleType == ScaleItem.ScaleNo).FirstOrDefault();
                                 if (scale != null)
                                 {
                                     arrLog = new ArrayList();
@@ -1173,7 +1173,7 @@ namespace ControllerLib.Business.Component
                     {
                         foreach (MScale ScaleItem in workOrder.ListScales)
                         {
-                            SmallScaleEx scale = HostScales.Where(sp => (int)sp.ScaleProperty.ScaleType == ScaleItem.ScaleNo).FirstOrDefault();
+                            SmallScaleEx scale = HostScales.Where(sp => sp != null && (int)sp.ScaleProperty.ScaleType == ScaleItem.ScaleNo).FirstOrDefault();
                             if (scale != null)
                             {
                                 arrLog = new ArrayList();

@@ -1182,16 +1182,12 @@ namespace ControllerLib.Business.Scales
                                     {
                                         // The width test here is the reverse of the one in the
                                         // subscription: only Byte 2 is read as Int32 and every
-                                        // other value as Int16. int.Parse takes only a
-                                        // whole-number string, so the scaled time must be
-                                        // integral. Raw 120 with DecimalDigit 1 gives 12, but raw
-                                        // 125 gives "12.5" and throws, which ends this handler
-                                        // before the PLC Request is awaited OFF and before
-                                        // OnReceiveData is raised.
+                                        // other value as Int16. The scaled time is cut to whole
+                                        // units: raw 125 with DecimalDigit 1 gives 12.
                                         if(m.Byte == 2)
-                                            j.HighSpeedTime = int.Parse((((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit))).ToString());
+                                            j.HighSpeedTime = (int)(((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit)));
                                         else
-                                            j.HighSpeedTime = int.Parse((((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit))).ToString());
+                                            j.HighSpeedTime = (int)(((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit)));
                                         break;
                                     }
                                 }
@@ -1200,9 +1196,9 @@ namespace ControllerLib.Business.Scales
                                     if (j.Sequence == m.ServerHandle)
                                     {
                                         if (m.Byte == 2)
-                                            j.LowSpeedTime = int.Parse((((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit))).ToString());
+                                            j.LowSpeedTime = (int)(((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit)));
                                         else
-                                            j.LowSpeedTime = int.Parse((((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit))).ToString());
+                                            j.LowSpeedTime = (int)(((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit)));
                                         break;
                                     }
                                 }
@@ -1261,9 +1257,9 @@ namespace ControllerLib.Business.Scales
                 if (this.PCRequestHandshakeDischargeRun != null)
                 {
                     // Discharge is set only when the handshake exists, and it is cleared again
-                    // when the handshake completes.
-                    PCRequestHandshakeDischargeRun.DeviceAction(0);
+                    // when the handshake completes, so it is set before the handshake starts.
                     this.ScaleProperty.Discharge = true;
+                    PCRequestHandshakeDischargeRun.DeviceAction(0);
                 }
             }
             catch (Exception ex)

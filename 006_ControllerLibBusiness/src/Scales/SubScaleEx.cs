@@ -927,17 +927,14 @@ namespace ControllerLib.Business.Scales
                                 {
                                     if (TagItem.Byte == 2)
                                     {
-                                        // int.Parse accepts only a whole-number string, so the
-                                        // scaled time must come out integral. Raw 120 with
-                                        // DecimalDigit 1 gives 12, but raw 125 gives 12.5 and
-                                        // throws, which ends this handler before any record is
-                                        // saved. Here Byte 2 means int and every other value means
-                                        // short.
-                                        Item.HighSpeedTime = int.Parse(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
+                                        // The scaled time is cut to whole units: raw 125 with
+                                        // DecimalDigit 1 gives 12. Here Byte 2 means int and every
+                                        // other value means short.
+                                        Item.HighSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     else
                                     {
-                                        Item.HighSpeedTime = int.Parse(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
+                                        Item.HighSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     break;
                                 }
@@ -948,11 +945,11 @@ namespace ControllerLib.Business.Scales
                                 {
                                     if (TagItem.Byte == 2)
                                     {
-                                        Item.LowSpeedTime = int.Parse(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
+                                        Item.LowSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     else
                                     {
-                                        Item.LowSpeedTime = int.Parse(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
+                                        Item.LowSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     break;
                                 }
