@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -77,6 +78,27 @@ namespace Tests
                 WaitQuery(f);
                 Assert.EndsWith("|t4_R=50.00", Rows(f)[0]);
                 Assert.EndsWith("|t4_R=50.00", Rows(f)[2]);
+            }
+        }
+
+        [Fact]
+        public void Query_ThatFails_ShowsItsError_ShowsNoStaleResult_AndCanRunAgain()
+        {
+            using (Form f = OpenAndQuery())
+            {
+                FieldInfo br = f.GetType().GetField("br", BindingFlags.NonPublic | BindingFlags.Instance);
+                object good = br.GetValue(f);
+                var config = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
+                config["connstring"] = config["connstring"].Replace("Password=program", "Password=wrong");
+                br.SetValue(f, Activator.CreateInstance(br.FieldType, config));
+                Assert.Single(Run(() => { Find<Button>(f, "btnQuery").PerformClick(); WaitQuery(f); }));
+                Assert.True(Find<Button>(f, "btnQuery").Enabled);
+                Assert.Equal(3, Rows(f).Count);   // the last good result, one totals row
+
+                br.SetValue(f, good);
+                Find<Button>(f, "btnQuery").PerformClick();
+                WaitQuery(f);
+                Assert.Equal(3, Rows(f).Count);
             }
         }
 

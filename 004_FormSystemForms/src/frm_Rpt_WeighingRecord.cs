@@ -110,20 +110,22 @@ namespace FormSystem.Forms
 
         private void btnQuery_Click(object sender, EventArgs e)
         {
-            // Re-enabled only inside the UI callback once the grid is refreshed. This keeps a
-            // second query from starting meanwhile.
+            // Re-enabled once the grid is refreshed, or after the message of a failed query. This
+            // keeps a second query from starting meanwhile. The conditions are read here, on the
+            // UI thread.
             btnQuery.Enabled = false;
+            string sWo = txtWorkOrderNo.Text.Trim();
+            DateTime? sDtf = dtpFrom.Value;
+            DateTime? sDtt = dtpTo.Value;
+            string sFc = txtFormulaCode.Text.Trim();
+            string sFn = txtFormulaName.Text.Trim();
+            bool nsr = cbNotShowRubber.Checked;
             Task t = new Task(() =>
             {
-                string sWo = txtWorkOrderNo.Text.Trim();
-                DateTime? sDtf = dtpFrom.Value;
-                DateTime? sDtt = dtpTo.Value;
-                string sFc = txtFormulaCode.Text.Trim();
-                string sFn = txtFormulaName.Text.Trim();
-                bool nsr = cbNotShowRubber.Checked;
-
                 try
                 {
+                    // A failed query leaves dtRpt null, so the previous result is not shown again.
+                    dtRpt = null;
                     frmWaitingBox ft = new frmWaitingBox((obj, args) =>
                     {
                         dtRpt = br.GetWeighingRecord(sWo, sDtf, sDtt, sFc, sFn, nsr);
@@ -186,7 +188,7 @@ namespace FormSystem.Forms
                 {
                     MessageBox.Show(ex.Message);
                     Common.Log.GetIns().WriteErrorLog(ex, Common.Log.LogType.ERROR);
-
+                    dgvWeighing.BeginInvoke(new Action(() => btnQuery.Enabled = true));
                 }
             });
             t.Start();
