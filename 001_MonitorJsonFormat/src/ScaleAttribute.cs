@@ -139,8 +139,8 @@ namespace MonitorJsonFormat
         private bool _HighLevel = false;
 
         /// <summary>
-        /// Clears values through the setters so bound screens update. Each bool that was true
-        /// raises PropertyChanged, and the three strings always raise.
+        /// Clears values through the setters so bound screens update. Each bool that was true and
+        /// each double that was not 0 raises PropertyChanged, and the three strings always raise.
         /// </summary>
         public void Dispose()
         {
@@ -156,11 +156,9 @@ namespace MonitorJsonFormat
                     // ScaleType is skipped so the object still identifies its scale after Dispose.
                     if (property.Name != "ScaleType")
                     {
-                        // Only bool, string, decimal and int are matched, and no property here
-                        // besides the skipped ScaleType is int or decimal. The doubles SetValue,
-                        // TotalMeteringValue, ScaleValue, MiddleScaleValue, MiddleScaleZero and
-                        // WeighingValue keep their last readings. PORL ends false instead of its
-                        // initial true.
+                        // Bool, string, decimal, int and double are matched, and no property here
+                        // besides the skipped ScaleType is int or decimal. PORL ends false instead
+                        // of its initial true.
                         if (property.PropertyType.FullName == typeof(bool).FullName)
                             property.SetValue(this, false, null);
                         else if (property.PropertyType.FullName == typeof(string).FullName)
@@ -169,6 +167,8 @@ namespace MonitorJsonFormat
                             property.SetValue(this, 0M, null);
                         else if (property.PropertyType.FullName == typeof(int).FullName)
                             property.SetValue(this, 0, null);
+                        else if (property.PropertyType.FullName == typeof(double).FullName)
+                            property.SetValue(this, 0d, null);
                     }
                 }
             }
