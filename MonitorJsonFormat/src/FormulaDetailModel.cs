@@ -310,10 +310,10 @@ namespace MonitorJsonFormat
             try
             {
                 Type type = GetType();
-                System.Reflection.PropertyInfo[] fieldInfos = type.GetProperties();
-                for (int i = 0; i < fieldInfos.Length; i++)
+                System.Reflection.PropertyInfo[] properties = type.GetProperties();
+                for (int i = 0; i < properties.Length; i++)
                 {
-                    var item = fieldInfos[i];
+                    var item = properties[i];
                     if (item.PropertyType.FullName == typeof(System.Boolean).FullName)
                         item.SetValue(this, false);
                     else if (item.PropertyType.FullName == typeof(System.String).FullName)

@@ -32,9 +32,9 @@ namespace MonitorJsonFormat
                 Type type = this.GetType();
                 // Reflection returns the properties in no fixed order, so the resets and their
                 // notifications arrive in no particular sequence.
-                var properyArray = type.GetProperties();
+                var properties = type.GetProperties();
 
-                foreach (System.Reflection.PropertyInfo property in properyArray)
+                foreach (System.Reflection.PropertyInfo property in properties)
                 {
                     // Types are matched by exact full name, so only these four are reset.
                     // OrderRankTimeSpan, StartTime, EndTime and ArrDischargeScale keep their

@@ -28,11 +28,11 @@ namespace MonitorJsonFormat
             try
             {
                 Type type = this.GetType();
-                var properyArray = type.GetProperties();
+                var properties = type.GetProperties();
 
                 // Reflection returns the properties in no fixed order, so the order of these
                 // notifications is not fixed either.
-                foreach (System.Reflection.PropertyInfo property in properyArray)
+                foreach (System.Reflection.PropertyInfo property in properties)
                 {
                     // HighMixerORBanburyMixer becomes "" here, not its initial "0", and
                     // HighLowSpeed becomes "". Code reading them after Dispose sees empty text.

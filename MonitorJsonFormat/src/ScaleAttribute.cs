@@ -149,9 +149,9 @@ namespace MonitorJsonFormat
                 Type type = this.GetType();
                 // Reflection returns the properties in no fixed order, so the notifications arrive
                 // in no set sequence.
-                var properyArray = type.GetProperties();
+                var properties = type.GetProperties();
 
-                foreach (System.Reflection.PropertyInfo property in properyArray)
+                foreach (System.Reflection.PropertyInfo property in properties)
                 {
                     // ScaleType is skipped so the object still identifies its scale after Dispose.
                     if (property.Name != "ScaleType")

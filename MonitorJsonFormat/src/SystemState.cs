@@ -485,10 +485,10 @@ namespace MonitorJsonFormat
             try
             {
                 Type type = GetType();
-                System.Reflection.PropertyInfo[] fieldInfos = type.GetProperties();
-                for (int i = 0; i < fieldInfos.Length; i++)
+                System.Reflection.PropertyInfo[] properties = type.GetProperties();
+                for (int i = 0; i < properties.Length; i++)
                 {
-                    var item = fieldInfos[i];
+                    var item = properties[i];
                     // Types are matched by full name, and only bool, string, decimal and int are
                     // handled. A property of any other type, such as long or DateTime, is left
                     // unchanged by Dispose.
@@ -499,7 +499,7 @@ namespace MonitorJsonFormat
                     else if (item.PropertyType.FullName == typeof(System.Decimal).FullName)
                         item.SetValue(this, decimal.Zero);
                     else if (item.PropertyType.FullName == typeof(System.Int32).FullName)
-                        item.SetValue(this, new Int32());
+                        item.SetValue(this, 0);
                 }
             }
             catch (Exception ex)

@@ -266,10 +266,10 @@ namespace MonitorJsonFormat
             try
             {
                 Type type = GetType();
-                System.Reflection.PropertyInfo[] fieldInfos = type.GetProperties();
-                for (int i = 0; i < fieldInfos.Length; i++)
+                System.Reflection.PropertyInfo[] properties = type.GetProperties();
+                for (int i = 0; i < properties.Length; i++)
                 {
-                    var item = fieldInfos[i];
+                    var item = properties[i];
                     // Decimals are reset to 0.0M. It equals decimal.Zero, but it keeps one decimal
                     // place, so it formats as "0.0" rather than "0".
                     if (item.PropertyType.FullName == typeof(System.Boolean).FullName)
@@ -279,7 +279,7 @@ namespace MonitorJsonFormat
                     else if (item.PropertyType.FullName == typeof(System.Decimal).FullName)
                         item.SetValue(this, 0.0M);
                     else if (item.PropertyType.FullName == typeof(System.Int32).FullName)
-                        item.SetValue(this, new Int32());
+                        item.SetValue(this, 0);
                 }
             }
             catch (Exception ex)
