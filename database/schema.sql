@@ -1,4 +1,4 @@
--- ===== 002 MenuRole: users and roles (B_Login) =====
+-- ===== MenuRole: users and roles (B_Login) =====
 SET client_min_messages = warning;
 CREATE TABLE IF NOT EXISTS sys_user (
     username     varchar(50) PRIMARY KEY,
@@ -19,7 +19,7 @@ CREATE TABLE IF NOT EXISTS sys_usergroup (
 );
 INSERT INTO sys_user (username, usernickname, password, notes) VALUES ('admin', '管理员', md5('1234'), '')
     ON CONFLICT (username) DO NOTHING;
--- ===== end 002 =====
+-- ===== end MenuRole =====
 -- ===== 004 FormSystemForms: word bank, shifts, work orders, weighing records =====
 -- 词库：WordType 分类；"DateRange" 的 WordCode 为天数
 CREATE TABLE IF NOT EXISTS "WordBank" (

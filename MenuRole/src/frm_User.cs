@@ -102,8 +102,8 @@ namespace MenuRole.Forms
             {
                 if (b_Login != null)
                 {
-                    DataTable dtAPR = b_Login.GetAllUser();
-                    dgvUser.DataSource = dtAPR;
+                    DataTable dtUser = b_Login.GetAllUser();
+                    dgvUser.DataSource = dtUser;
                 }
             }
             catch (Exception ex)
@@ -235,12 +235,12 @@ namespace MenuRole.Forms
 
                 byte[] bytPwd = new byte[6];
                 using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider()) rng.GetBytes(bytPwd);
-                string strDefaultPwd = Convert.ToBase64String(bytPwd);  //每次重设各取一个随机密码，告知管理员
+                string strNewPwd = Convert.ToBase64String(bytPwd);  //每次重设各取一个随机密码，告知管理员
                 string strUserName = dgvUser.SelectedRows[0].Cells["UserName"].Value.ToString().Trim();
 
-                if (b_Login.ResetPassword(strUserName, CryptionCommon.MD5(strDefaultPwd)))
+                if (b_Login.ResetPassword(strUserName, CryptionCommon.MD5(strNewPwd)))
                 {
-                    string strMsg = GetWordByCode("W0645", "密码重设成功") + "：" + strDefaultPwd;
+                    string strMsg = GetWordByCode("W0645", "密码重设成功") + "：" + strNewPwd;
                     MessageBox.Show(strMsg);
                     _AddCompleteUser(strUserName);
                 }
