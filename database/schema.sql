@@ -20,7 +20,7 @@ CREATE TABLE IF NOT EXISTS sys_usergroup (
 INSERT INTO sys_user (username, usernickname, password, notes) VALUES ('admin', '管理员', md5('1234'), '')
     ON CONFLICT (username) DO NOTHING;
 -- ===== end MenuRole =====
--- ===== 004 FormSystemForms: word bank, shifts, work orders, weighing records =====
+-- ===== FormSystemForms: word bank, shifts, work orders, weighing records =====
 -- 词库：WordType 分类；"DateRange" 的 WordCode 为天数
 CREATE TABLE IF NOT EXISTS "WordBank" (
     id                 serial PRIMARY KEY,
@@ -80,7 +80,7 @@ CREATE TABLE IF NOT EXISTS "WeighingRecord" (
     "WeighTime"     timestamp NOT NULL DEFAULT now()
 );
 CREATE INDEX IF NOT EXISTS "IX_WeighingRecord_WeighTime" ON "WeighingRecord" ("WeighTime");
--- ===== end 004 =====
+-- ===== end FormSystemForms =====
 -- ===== 006 controller: alarm log (ControllerDAL.SysAlarmLog) =====
 CREATE TABLE IF NOT EXISTS sys_alarm_log (
     id          bigserial PRIMARY KEY,

@@ -86,7 +86,7 @@ namespace Tests
         {
             using (Form f = OpenAndQuery())
             {
-                FieldInfo br = f.GetType().GetField("br", BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo br = f.GetType().GetField("b_Reports", BindingFlags.NonPublic | BindingFlags.Instance);
                 object good = br.GetValue(f);
                 var config = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
                 config["connstring"] = config["connstring"].Replace("Password=program", "Password=wrong");

@@ -19,13 +19,13 @@ namespace FormSystem.Forms
     [ExportMetadata("name", "MI0401")]
     public partial class frm_Rpt_WeighingRecord : FormSystem.Forms.frmTemplates.FrmTemp3
     {
-        private AutoScale.BLL.B_WordBank bw;
+        private AutoScale.BLL.B_WordBank b_WordBank;
         private AutoScale.BLL.B_Common b_Common;
         private AutoScale.BLL.AWS.B_Shifts b_Shifts;
-        private AutoScale.BLL.AWS.B_Reports br;
+        private AutoScale.BLL.AWS.B_Reports b_Reports;
 
 
-        string[] SelectColumn;
+        string[] LabelColumns;
         private DataTable dtShiftEntry;//班次明细
         private DataTable dtRpt = new DataTable();// 报表查询值
         private DateTime dtpFromDate;
@@ -59,16 +59,16 @@ namespace FormSystem.Forms
         private void frm_Rpt_WeighingRecord_Load(object sender, EventArgs e)
         {
             // Columns listed here are labels, not quantities, and are left out of the totals row.
-            SelectColumn = new string[] { "WorkOrderNo", "FormulaCode", "Batch", "WeighTime", "LineID", "FormulaName" };
+            LabelColumns = new string[] { "WorkOrderNo", "FormulaCode", "Batch", "WeighTime", "LineID", "FormulaName" };
 
             // Business objects are created only when config is present, so the parameterless
             // constructor leaves them null.
             if (dicConfig!= null && dicConfig.Count > 0)
             {
-                bw = new AutoScale.BLL.B_WordBank(dicConfig);
+                b_WordBank = new AutoScale.BLL.B_WordBank(dicConfig);
                 b_Common = new AutoScale.BLL.B_Common(dicConfig);
                 b_Shifts = new B_Shifts(dicConfig);
-                br = new B_Reports(dicConfig);
+                b_Reports = new B_Reports(dicConfig);
             }
 
             // Line "A" hides the LineID column. Export and print drop it as well.
@@ -88,7 +88,7 @@ namespace FormSystem.Forms
             {
                 cbDateRange.DisplayMember = "WordName";
                 cbDateRange.ValueMember = "WordCode";
-                var dt = bw.GetWords("DateRange", 3, null);
+                var dt = b_WordBank.GetWords("DateRange", 3, null);
                 dt.PrimaryKey = new DataColumn[] { dt.Columns[0] };
 
                 if (dt.Columns.Contains("WordName") && dt.Columns.Contains("LanguageWordCode"))
@@ -114,12 +114,12 @@ namespace FormSystem.Forms
             // keeps a second query from starting meanwhile. The conditions are read here, on the
             // UI thread.
             btnQuery.Enabled = false;
-            string sWo = txtWorkOrderNo.Text.Trim();
-            DateTime? sDtf = dtpFrom.Value;
-            DateTime? sDtt = dtpTo.Value;
-            string sFc = txtFormulaCode.Text.Trim();
-            string sFn = txtFormulaName.Text.Trim();
-            bool nsr = cbNotShowRubber.Checked;
+            string workOrderNo = txtWorkOrderNo.Text.Trim();
+            DateTime? fromTime = dtpFrom.Value;
+            DateTime? toTime = dtpTo.Value;
+            string formulaCode = txtFormulaCode.Text.Trim();
+            string formulaName = txtFormulaName.Text.Trim();
+            bool notShowRubber = cbNotShowRubber.Checked;
             Task t = new Task(() =>
             {
                 try
@@ -128,7 +128,7 @@ namespace FormSystem.Forms
                     dtRpt = null;
                     frmWaitingBox ft = new frmWaitingBox((obj, args) =>
                     {
-                        dtRpt = br.GetWeighingRecord(sWo, sDtf, sDtt, sFc, sFn, nsr);
+                        dtRpt = b_Reports.GetWeighingRecord(workOrderNo, fromTime, toTime, formulaCode, formulaName, notShowRubber);
 
                     });
                     dgvWeighing.Invoke(new Action(() => ft.ShowDialog()));
@@ -137,7 +137,7 @@ namespace FormSystem.Forms
                     DataRow newRow = dtRpt.NewRow();
                     foreach (DataColumn col in dtRpt.Columns)
                     {
-                        if (!SelectColumn.Contains(col.ColumnName))
+                        if (!LabelColumns.Contains(col.ColumnName))
                         {
                             double value = 0;
 
@@ -155,7 +155,7 @@ namespace FormSystem.Forms
                     // With no rows the totals row is never added, so an empty result stays empty.
                     if (dtRpt.Rows.Count > 0)
                     {
-                        // WorkOrderNo is in SelectColumn, so it is never summed and can carry the
+                        // WorkOrderNo is in LabelColumns, so it is never summed and can carry the
                         // "Total" label.
                         newRow["WorkOrderNo"] = GetWordByCode("W0529", "Total");
                         dtRpt.Rows.Add(newRow);
@@ -307,11 +307,9 @@ namespace FormSystem.Forms
                     var StartAndEndTime = dtShiftEntry.AsEnumerable().Where(q => q.Field<int>("id") == cmbShiftEntryValue);
                     if (StartAndEndTime != null && StartAndEndTime.ToList().Count > 0)
                     {
-                        int startTimeMinutes = 0;
-                        startTimeMinutes = StartAndEndTime.FirstOrDefault().Field<int>("StartTimeMinutes");
+                        int startTimeMinutes = StartAndEndTime.FirstOrDefault().Field<int>("StartTimeMinutes");
 
-                        int endTimeMinutes = 0;
-                        endTimeMinutes = StartAndEndTime.FirstOrDefault().Field<int>("EndTimeMinutes");
+                        int endTimeMinutes = StartAndEndTime.FirstOrDefault().Field<int>("EndTimeMinutes");
 
                         // Minutes count from midnight of dtpFromDate. Start 480 and end 1200 give
                         // 08:00 to 20:00. End 1920 gives 08:00 the next day.

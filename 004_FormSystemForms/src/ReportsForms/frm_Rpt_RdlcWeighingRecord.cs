@@ -79,23 +79,23 @@ namespace FormSystem.Forms.ReportsForms
         private void pdWeighing_PrintPage(object sender, PrintPageEventArgs e)
         {
             Font font = new Font("宋体", 9);
-            Rectangle m = e.MarginBounds;
-            float h = font.GetHeight(e.Graphics) + 4;
-            float w = (float)m.Width / Math.Max(1, dtPrint.Columns.Count);
-            float y = m.Top;
-            e.Graphics.DrawString(this.Text, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, m.Left, y);
-            y += h * 2;
+            Rectangle margin = e.MarginBounds;
+            float rowHeight = font.GetHeight(e.Graphics) + 4;
+            float columnWidth = (float)margin.Width / Math.Max(1, dtPrint.Columns.Count);
+            float y = margin.Top;
+            e.Graphics.DrawString(this.Text, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, margin.Left, y);
+            y += rowHeight * 2;
             for (int c = 0; c < dtPrint.Columns.Count; c++)
             {
-                e.Graphics.DrawString(dtPrint.Columns[c].Caption, font, Brushes.Black, new RectangleF(m.Left + c * w, y, w, h));
+                e.Graphics.DrawString(dtPrint.Columns[c].Caption, font, Brushes.Black, new RectangleF(margin.Left + c * columnWidth, y, columnWidth, rowHeight));
             }
-            y += h;
-            e.Graphics.DrawLine(Pens.Black, m.Left, y, m.Right, y);
-            for (; printRow < dtPrint.Rows.Count && y + h <= m.Bottom; printRow++, y += h)
+            y += rowHeight;
+            e.Graphics.DrawLine(Pens.Black, margin.Left, y, margin.Right, y);
+            for (; printRow < dtPrint.Rows.Count && y + rowHeight <= margin.Bottom; printRow++, y += rowHeight)
             {
                 for (int c = 0; c < dtPrint.Columns.Count; c++)
                 {
-                    e.Graphics.DrawString(dtPrint.Rows[printRow][c].ToString(), font, Brushes.Black, new RectangleF(m.Left + c * w, y, w, h));
+                    e.Graphics.DrawString(dtPrint.Rows[printRow][c].ToString(), font, Brushes.Black, new RectangleF(margin.Left + c * columnWidth, y, columnWidth, rowHeight));
                 }
             }
             e.HasMorePages = printRow < dtPrint.Rows.Count;
