@@ -81,7 +81,7 @@ CREATE TABLE IF NOT EXISTS "WeighingRecord" (
 );
 CREATE INDEX IF NOT EXISTS "IX_WeighingRecord_WeighTime" ON "WeighingRecord" ("WeighTime");
 -- ===== end FormSystemForms =====
--- ===== 006 controller: alarm log (ControllerDAL.SysAlarmLog) =====
+-- ===== ControllerLib: alarm log (ControllerDAL.SysAlarmLog) =====
 CREATE TABLE IF NOT EXISTS sys_alarm_log (
     id          bigserial PRIMARY KEY,
     alarmgroup  varchar(100),
@@ -91,8 +91,8 @@ CREATE TABLE IF NOT EXISTS sys_alarm_log (
     batch       integer,
     alarmtime   timestamp NOT NULL DEFAULT now()
 );
--- ===== end 006 =====
--- ===== 006 CustomMachine: work-order queue and formula rows, batch completions, bucket stock, app config (ControllerDAL) =====
+-- ===== end ControllerLib =====
+-- ===== CustomMachine: work-order queue and formula rows, batch completions, bucket stock, app config (ControllerDAL) =====
 -- 工单 OrderState：0/1 待生产，2 生产中，3 完成；BatchNum 为已完成批数；队列按 SortNo、CreateTime；JumpState 1 = 申请插单
 ALTER TABLE "WorkOrder" ADD COLUMN IF NOT EXISTS "SortNo" integer NOT NULL DEFAULT 0;
 ALTER TABLE "WorkOrder" ADD COLUMN IF NOT EXISTS "JumpState" integer NOT NULL DEFAULT 0;
@@ -150,4 +150,4 @@ CREATE TABLE IF NOT EXISTS "AppConfig" (
     "LanguageWordCode" varchar(50),
     UNIQUE ("GroupCode", "ConfigItem")
 );
--- ===== end 006 CustomMachine =====
+-- ===== end CustomMachine =====

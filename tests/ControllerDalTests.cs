@@ -14,7 +14,7 @@ using static Tests.TestHelpers;
 namespace Tests
 {
     /// <summary>
-    /// 006 main line's DAL (work orders, weighing records) on PostgreSQL, read back as CustomMachine reads it.
+    /// The main line's DAL (work orders, weighing records) on PostgreSQL, read back as CustomMachine reads it.
     /// Rows written here start with "t9_" and are removed afterwards.
     /// </summary>
     public class ControllerDalTests : IDisposable

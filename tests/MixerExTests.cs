@@ -15,7 +15,7 @@ using static Tests.TestHelpers;
 namespace Tests
 {
     /// <summary>
-    /// 006 MixerEx (the mixer driver of ProcessMachine; MixerEx2 is its base) against the in-memory PLC; the test
+    /// MixerEx (the mixer driver of ProcessMachine; MixerEx2 is its base) against the in-memory PLC; the test
     /// plays the PLC and, in the handlers, ProcessMachine. Each test has its own server Num. Work orders "t9m_…".
     /// </summary>
     public class MixerExTests : IDisposable

@@ -8,7 +8,7 @@ using static Tests.TestWait;
 namespace Tests
 {
     /// <summary>
-    /// 006 RubberScale (the rubber scale ProcessMachine discharges when the mixer calls for rubber) against the
+    /// RubberScale (the rubber scale ProcessMachine discharges when the mixer calls for rubber) against the
     /// in-memory PLC. The machine classes cannot be built under Mono; the scale can.
     /// </summary>
     public class RubberScaleTests

@@ -16,7 +16,7 @@ using static Tests.TestHelpers;
 namespace Tests
 {
     /// <summary>
-    /// 006 ScaleEx (a host scale of the main line) against the in-memory PLC; the test plays the PLC
+    /// ScaleEx (a host scale of the main line) against the in-memory PLC; the test plays the PLC
     /// and, in the event handlers, the part of CustomMachine that answers. Each test has its own server Num.
     /// Weighing records written here have work orders starting with "t9s_" and are removed afterwards.
     /// </summary>

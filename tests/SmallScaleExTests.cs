@@ -12,7 +12,7 @@ using static Tests.TestWait;
 namespace Tests
 {
     /// <summary>
-    /// 006 SmallScaleEx (one small-material scale) against the in-memory PLC; the test plays the PLC.
+    /// SmallScaleEx (one small-material scale) against the in-memory PLC; the test plays the PLC.
     /// Every test has its own server Num, since the stand-in's table and the scale's subscription live on.
     /// </summary>
     public class SmallScaleExTests : ScalePlcTests
