@@ -98,7 +98,7 @@ namespace ControllerLib.Business.Component
                                     arrLog.Add("无正在生产的工单，执行生产");
                                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Operation, "BCALL");
 
-                                    OnUpdateWorkOrderState(workorder.WorkOrderNo, 2);
+                                    OnUpdateWorkOrderState(workorder.WorkOrderNo, (int)WorkOrderStatus.Produce);
                                     workorder.Call = true;
                                     workorder.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     //获取配方
@@ -112,7 +112,7 @@ namespace ControllerLib.Business.Component
                                 {
                                     // Another order is in production, so this one is marked as
                                     // called and left waiting without starting weighing.
-                                    OnUpdateWorkOrderState(workorder.WorkOrderNo, 2);
+                                    OnUpdateWorkOrderState(workorder.WorkOrderNo, (int)WorkOrderStatus.Produce);
                                     workorder.Call = true;
 
                                     arrLog = new ArrayList();
@@ -142,7 +142,7 @@ namespace ControllerLib.Business.Component
                                     arrLog.Add("获取到工单，执行生产");
                                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Operation, "BCALL");
 
-                                    OnUpdateWorkOrderState(workorderTwo.WorkOrderNo, 2);
+                                    OnUpdateWorkOrderState(workorderTwo.WorkOrderNo, (int)WorkOrderStatus.Produce);
                                     workorderTwo.Call = true;
                                     workorderTwo.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction;
                                     //获取配方
@@ -153,7 +153,7 @@ namespace ControllerLib.Business.Component
                                 }
                                 else
                                 {
-                                    OnUpdateWorkOrderState(workorderTwo.WorkOrderNo, 2);
+                                    OnUpdateWorkOrderState(workorderTwo.WorkOrderNo, (int)WorkOrderStatus.Produce);
                                     workorderTwo.Call = true;
 
                                     arrLog = new ArrayList();
@@ -295,10 +295,10 @@ namespace ControllerLib.Business.Component
 
                 if (workOrderModel != null && workOrderModel.SectionDischarges != null)
                 {
-                    int checkSection = workOrderModel.SectionDischarges
+                    int waitingSectionCount = workOrderModel.SectionDischarges
                         .Where(s => s.SectionDischargeStatus == SectionDischargeEnum.WaitingDischarge)?.Count() ?? 0;
 
-                    if (checkSection > 0)
+                    if (waitingSectionCount > 0)
                     {
                         SectionDischargeModel itemSectionDischargeModel = workOrderModel.SectionDischarges
                             .Where(s => s.SectionDischargeStatus == SectionDischargeEnum.WaitingDischarge)?.FirstOrDefault();
@@ -309,12 +309,12 @@ namespace ControllerLib.Business.Component
                             {
                                 // Only scale types whose value is below 5 count here. The other
                                 // scales do not hold back the batch record.
-                                if (itemSectionDischargeModel.ScaleDischarges.Count(kr => (int)kr.ScaleType < 5 && !kr.KeepReady) == 0)
+                                if (itemSectionDischargeModel.ScaleDischarges.Count(kr => kr.ScaleType < ScaleTypeEnum.Small_01 && !kr.KeepReady) == 0)
                                 {
                                     // Completion is recorded only when this is the last section
                                     // still waiting, so a batch with several sections counts once,
                                     // after its final section's main scales are ready.
-                                    if (checkSection == 1)
+                                    if (waitingSectionCount == 1)
                                     {
                                         WorkOrderCompletionModel workOrderCompletionModel = new WorkOrderCompletionModel();
                                         workOrderCompletionModel.WorkOrderNo = workOrderModel.WorkOrderNo;
@@ -403,7 +403,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Operation, "Station");
                         // A section counts as discharged once every scale with a type value below
                         // 5 reports DischargeComplete. Other scales are not waited for.
-                        if (checkSection.ScaleDischarges.Count(kr => (int)kr.ScaleType < 5 && !kr.DischargeComplete) == 0)
+                        if (checkSection.ScaleDischarges.Count(kr => kr.ScaleType < ScaleTypeEnum.Small_01 && !kr.DischargeComplete) == 0)
                         {
                             arrLog = new ArrayList();
                             arrLog.Add("修改为排料完成");

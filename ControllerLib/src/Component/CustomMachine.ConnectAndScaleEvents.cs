@@ -173,15 +173,15 @@ namespace ControllerLib.Business.Component
             {
                 // The first host scale whose ScaleType matches is used. A null result is handled
                 // only where the formula is actually written.
-                var MeasuringScales = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)//本体秤/子秤
+                var measuringScale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)//本体秤/子秤
                     .FirstOrDefault();
 
                 // Only the first InProduction work order is used. Any other order in that state is
                 // ignored here.
-                var WPs = listWorkOrders.Where(wps => wps.WorkOrderProductionEnum == WorkOrderProductionEnum.InProduction).FirstOrDefault();
-                if (WPs != null && WPs.ScaleFormulaModels != null)
+                var workOrder = listWorkOrders.Where(wps => wps.WorkOrderProductionEnum == WorkOrderProductionEnum.InProduction).FirstOrDefault();
+                if (workOrder != null && workOrder.ScaleFormulaModels != null)
                 {
-                    var ScaleFormula = WPs.ScaleFormulaModels.Where(st => st.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
+                    var ScaleFormula = workOrder.ScaleFormulaModels.Where(st => st.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
                     if (ScaleFormula != null && ScaleFormula.SectionFormulaModels != null)
                     {
                         // This takes the waiting section with the lowest Section number, so
@@ -198,12 +198,12 @@ namespace ControllerLib.Business.Component
                             // checked. With no matching scale it stays InMeasurement and is no
                             // longer picked up as waiting.
                             SectionFormula.SectionProductionEnum = SectionProductionEnum.InMeasurement;
-                            if (MeasuringScales != null)
+                            if (measuringScale != null)
                             {
                                 //Measuring需要的追料配方
-                                MeasuringScales.MeasuringSection = XMLConvert.DeepCopy(SectionFormula);
+                                measuringScale.MeasuringSection = XMLConvert.DeepCopy(SectionFormula);
 
-                                MeasuringScales.FormulaWrite();
+                                measuringScale.FormulaWrite();
                             }
                             else
                             {
@@ -261,7 +261,7 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add("称量结束，数据上传");
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.System, ScaleProperty.ScaleType.ToString());
-                var MeasuringScales = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)//本体秤/子秤
+                var measuringScale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)//本体秤/子秤
                     .FirstOrDefault();
 
                 #endregion
@@ -271,13 +271,13 @@ namespace ControllerLib.Business.Component
                 // The work order is found by the number stored on the scale's section, not by
                 // InProduction status. A missing section or a blank WorkOrderNo falls through to
                 // the log below.
-                if (MeasuringScales != null && MeasuringScales.MeasuringSection != null && !string.IsNullOrWhiteSpace(MeasuringScales.MeasuringSection.WorkOrderNo))
+                if (measuringScale != null && measuringScale.MeasuringSection != null && !string.IsNullOrWhiteSpace(measuringScale.MeasuringSection.WorkOrderNo))
                 {
-                    MeasuringScales.MeasuringSection.SectionProductionEnum = SectionProductionEnum.Complete;
-                    var WPs = listWorkOrders.Where(wps => wps.WorkOrderNo == MeasuringScales.MeasuringSection.WorkOrderNo).FirstOrDefault();
-                    if (WPs != null && WPs.ScaleFormulaModels != null)
+                    measuringScale.MeasuringSection.SectionProductionEnum = SectionProductionEnum.Complete;
+                    var workOrder = listWorkOrders.Where(wps => wps.WorkOrderNo == measuringScale.MeasuringSection.WorkOrderNo).FirstOrDefault();
+                    if (workOrder != null && workOrder.ScaleFormulaModels != null)
                     {
-                        var ScaleFormula = WPs.ScaleFormulaModels.Where(st => st.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
+                        var ScaleFormula = workOrder.ScaleFormulaModels.Where(st => st.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
                         if (ScaleFormula != null && ScaleFormula.SectionFormulaModels != null)
                         {
                             // This completes the lowest-numbered InMeasurement section of this
@@ -291,18 +291,18 @@ namespace ControllerLib.Business.Component
                                 // A middle scale discharges only when a section is held in
                                 // StaySection and is still WaitingMeasuring. Otherwise nothing is
                                 // discharged here.
-                                if (MeasuringScales.ScaleProperty.IsMiddleScale)
+                                if (measuringScale.ScaleProperty.IsMiddleScale)
                                 {
                                     //存在等待磅秤的数据
-                                    if (MeasuringScales.StaySection != null && MeasuringScales.StaySection.SectionProductionEnum == SectionProductionEnum.WaitingMeasuring)
+                                    if (measuringScale.StaySection != null && measuringScale.StaySection.SectionProductionEnum == SectionProductionEnum.WaitingMeasuring)
                                     {
-                                        MeasuringScales.DischargeRun();
+                                        measuringScale.DischargeRun();
                                     }
                                 }
 
                                 #region 主秤计量完成，如果不存在中间桶或者发送给本体秤则直接卸料
 
-                                if (!MeasuringScales.ScaleProperty.IsMiddleScale)
+                                if (!measuringScale.ScaleProperty.IsMiddleScale)
                                 {
                                     // Only the host scale clears Metering and starts the
                                     // small-scale call. Sub scales skip this and go straight to
@@ -313,9 +313,9 @@ namespace ControllerLib.Business.Component
                                         SmallCallRun();
                                     }
 
-                                    if (WPs.SectionDischarges != null)
+                                    if (workOrder.SectionDischarges != null)
                                     {
-                                        var SectionDischarge = WPs.SectionDischarges.Where(s => s.Section == SectionFormula.Section).FirstOrDefault();
+                                        var SectionDischarge = workOrder.SectionDischarges.Where(s => s.Section == SectionFormula.Section).FirstOrDefault();
                                         if (SectionDischarge != null && SectionDischarge.ScaleDischarges != null)
                                         {
                                             foreach (var sdc in SectionDischarge.ScaleDischarges)
@@ -371,14 +371,14 @@ namespace ControllerLib.Business.Component
             {
                 // There is no null check on the lookup. If no scale matches ScaleType, the next
                 // line throws, the catch logs it, and no discharge is triggered.
-                var MeasuringScales = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
-                if (MeasuringScales.ScaleProperty.IsMiddleScale)
+                var measuringScale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
+                if (measuringScale.ScaleProperty.IsMiddleScale)
                 {
-                    MeasuringScales.MiddleDischargeRun();
+                    measuringScale.MiddleDischargeRun();
                 }
                 else
                 {
-                    MeasuringScales.DischargeRun();
+                    measuringScale.DischargeRun();
                 }
             }
             catch (Exception ex)

@@ -445,7 +445,7 @@ namespace ControllerLib.Business.Component
                 // At least one scale with ScaleType above 0 is needed; scale type 0 never
                 // contributes details.
                 if (CurrentProductionWorkOrder != null && CurrentProductionWorkOrder.ScaleFormulaModels != null &&
-                     CurrentProductionWorkOrder.ScaleFormulaModels.Count(ft => (int)ft.ScaleType > 0) > 0)
+                     CurrentProductionWorkOrder.ScaleFormulaModels.Count(ft => ft.ScaleType > ScaleTypeEnum.RubberScale) > 0)
                 {
                     CurrentWorkOrder.WorkOrderNo = CurrentProductionWorkOrder.WorkOrderNo;
                     CurrentWorkOrder.FormulaNo = CurrentProductionWorkOrder.FormulaNo;
@@ -460,7 +460,7 @@ namespace ControllerLib.Business.Component
                     int CurrentBatch = 0;
                     foreach (ScaleFormulaModel ScaleFormula in CurrentProductionWorkOrder.ScaleFormulaModels)
                     {
-                        if ((int)ScaleFormula.ScaleType != 0 && ScaleFormula.SectionFormulaModels != null)
+                        if (ScaleFormula.ScaleType != ScaleTypeEnum.RubberScale && ScaleFormula.SectionFormulaModels != null)
                         {
                             foreach (SectionFormulaModel sectionFormula in ScaleFormula.SectionFormulaModels)
                             {

@@ -367,7 +367,7 @@ namespace ControllerLib.Business.Component
                 if (workOrderModel != null && workOrderModel.ScaleFormulaModels != null)
                 {
                     //刷新数据
-                    foreach (ScaleFormulaModel ItemScaleFormula in workOrderModel.ScaleFormulaModels.Where(s => s.ScaleType > 0))
+                    foreach (ScaleFormulaModel ItemScaleFormula in workOrderModel.ScaleFormulaModels.Where(s => s.ScaleType > ScaleTypeEnum.RubberScale))
                     {
                         // Copies the order's batch numbers into each scale formula, with Batch set
                         // to the target count.
@@ -378,7 +378,7 @@ namespace ControllerLib.Business.Component
                         ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ItemScaleFormula.ScaleType).FirstOrDefault();
                         if (scaleEx != null)
                         {
-                            scaleEx.MeasurementStart(1);
+                            scaleEx.MeasurementStart(Convert.Base.Base.OUTPUTONE);
                         }
                     }
 

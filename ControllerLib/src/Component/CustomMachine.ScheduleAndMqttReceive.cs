@@ -30,7 +30,7 @@ namespace ControllerLib.Business.Component
             DataTable dtWorkOrderList;
             try
             {
-                dtWorkOrderList = dboWorkOrder.GetWorkOrderList(2);
+                dtWorkOrderList = dboWorkOrder.GetWorkOrderList((int)WorkOrderStatus.Produce);
                 // The query runs outside the lock, so ListLock is held only while the list is
                 // rebuilt, and readers under the same lock never see it half filled. If the query
                 // throws, the previous list is kept. If a row fails to convert, the list keeps
@@ -187,13 +187,13 @@ namespace ControllerLib.Business.Component
                     string[] servers = systemConfig["RemoteDBIP"].ToString().Split(':');
                     string strIP = String.IsNullOrEmpty(servers[0]) ? "127.0.0.1" : servers[0];
                     string strPort = servers.Length < 2 || String.IsNullOrEmpty(servers[1]) ? "80" : servers[1];
-                    bool DatabaseConnectionOK = !CommonFunction.GetIPLinkState(strIP);
+                    bool remoteDbUnreachable = !CommonFunction.GetIPLinkState(strIP);
 
                     // The alarm group is written only when the result differs from the stored
                     // state, and every item gets the same value.
-                    if (this.SystemState.RemoteDatabaseConnection != DatabaseConnectionOK)
+                    if (this.SystemState.RemoteDatabaseConnection != remoteDbUnreachable)
                     {
-                        ZJGroupAlarm.Items.ForEach(v => v.Value = DatabaseConnectionOK);
+                        ZJGroupAlarm.Items.ForEach(v => v.Value = remoteDbUnreachable);
                         ZJGroupAlarm.AsyncWrite(ZJGroupAlarm.Items.ToArray(), 0);
                     }
                 }
@@ -489,7 +489,7 @@ namespace ControllerLib.Business.Component
                 // These are set for every message before any filtering, including messages for
                 // other machines or of unknown kinds.
                 isReciveData = true;
-                tTimeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+                lastReceivedTimeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 // The topic layout is .../<machine number>/<message kind>. A non-numeric machine
                 // segment throws and is only logged. Messages for other machines are ignored.
                 string[] strarr = Topic.Split('/');
@@ -716,14 +716,14 @@ namespace ControllerLib.Business.Component
                 if (_oScale != null)
                 {
                     //遍历反射判断主键索引属性名相同转移赋值
-                    Type repObj = _oScale.GetType();
-                    Type srcObj = oScale.GetType();
+                    Type targetType = _oScale.GetType();
+                    Type sourceType = oScale.GetType();
                     // Every public property with the same name is copied, ScaleType included. A
                     // property without a setter makes SetValue throw, leaving the properties not
                     // yet reached uncopied.
-                    foreach (PropertyInfo repMember in repObj.GetProperties())
+                    foreach (PropertyInfo repMember in targetType.GetProperties())
                     {
-                        foreach (PropertyInfo srcMember in srcObj.GetProperties())
+                        foreach (PropertyInfo srcMember in sourceType.GetProperties())
                         {
                             if (repMember.Name == srcMember.Name)
                             {
@@ -814,11 +814,11 @@ namespace ControllerLib.Business.Component
                 SmallMiddleNotify MiddleNotify = (SmallMiddleNotify)oMiddleNotify;
                 #endregion
                 //遍历反射判断主键索引属性名相同转移赋值
-                Type repObj = SmallMiddleState.GetType();
-                Type srcObj = MiddleNotify.GetType();
-                foreach (PropertyInfo repMember in repObj.GetProperties())
+                Type targetType = SmallMiddleState.GetType();
+                Type sourceType = MiddleNotify.GetType();
+                foreach (PropertyInfo repMember in targetType.GetProperties())
                 {
-                    foreach (PropertyInfo srcMember in srcObj.GetProperties())
+                    foreach (PropertyInfo srcMember in sourceType.GetProperties())
                     {
                         if (repMember.Name == srcMember.Name)
                         {

@@ -31,8 +31,8 @@ namespace ControllerLib.Business.Component
                 int currentBatch = sf.CurrentBatch;
                 Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
                 System.IO.StringReader sr = new System.IO.StringReader(SubMsg);
-                object accountJObject = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.MWorkOrder));
-                MQTTClass.MWorkOrder wOrder = accountJObject as MQTTClass.MWorkOrder;
+                object oWorkOrder = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.MWorkOrder));
+                MQTTClass.MWorkOrder wOrder = oWorkOrder as MQTTClass.MWorkOrder;
                 // An order is accepted only if line, order number and batch all match. The batch
                 // is compared with the host scale batch of the first order, not with the small
                 // formula batches sent in each detail.
@@ -129,8 +129,8 @@ namespace ControllerLib.Business.Component
             {
                 Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
                 System.IO.StringReader sr = new System.IO.StringReader(SubMsg);
-                object accountJObject = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
-                MQTTClass.Handshake handshake = accountJObject as MQTTClass.Handshake;
+                object oHandshake = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
+                MQTTClass.Handshake handshake = oHandshake as MQTTClass.Handshake;
                 // Only accepted when the line number matches SmallCallHandshake.LineNo, which
                 // SmallCallRun sets to MachineID.
                 if (handshake.LineNo == this.SmallCallHandshake.LineNo)
@@ -155,8 +155,8 @@ namespace ControllerLib.Business.Component
             {
                 Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
                 System.IO.StringReader sr = new System.IO.StringReader(SubMsg);
-                object accountJObject = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
-                MQTTClass.Handshake handshake = accountJObject as MQTTClass.Handshake;
+                object oHandshake = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
+                MQTTClass.Handshake handshake = oHandshake as MQTTClass.Handshake;
                 // A zero line number is rejected even if MachineID is zero, so a message without a
                 // line number cannot match.
                 if (handshake.LineNo != 0 && handshake.LineNo == MachineAttribute.MachineID)
@@ -181,8 +181,8 @@ namespace ControllerLib.Business.Component
             {
                 Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
                 System.IO.StringReader sr = new System.IO.StringReader(SubMsg);
-                object accountJObject = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
-                MQTTClass.Handshake handshake = accountJObject as MQTTClass.Handshake;
+                object oHandshake = serializer.Deserialize(new Newtonsoft.Json.JsonTextReader(sr), typeof(MQTTClass.Handshake));
+                MQTTClass.Handshake handshake = oHandshake as MQTTClass.Handshake;
                 // Matched against SmallResetHandshake.LineNo, not directly against MachineID.
                 if (handshake.LineNo == this.SmallResetHandshake.LineNo)
                 {
@@ -206,7 +206,7 @@ namespace ControllerLib.Business.Component
                 WorkOrderModel woModel = this.listWorkOrders.Where(wps => wps.WorkOrderProductionEnum == WorkOrderProductionEnum.InProduction).FirstOrDefault();
                 // Only continues if an in-production order exists and at least one scale type has
                 // a value above zero.
-                if (woModel != null && woModel.ScaleFormulaModels != null && woModel.ScaleFormulaModels.Count(ft => (int)ft.ScaleType > 0) > 0)
+                if (woModel != null && woModel.ScaleFormulaModels != null && woModel.ScaleFormulaModels.Count(ft => ft.ScaleType > ScaleTypeEnum.RubberScale) > 0)
                 {
                     // CurrentWorkOrder must already exist. Its list is rebuilt from scratch for
                     // the in-production order.

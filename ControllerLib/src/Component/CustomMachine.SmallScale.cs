@@ -47,8 +47,8 @@ namespace ControllerLib.Business.Component
                 {
                     try
                     {
-                        short uintShort = 0;
-                        int uintInteger = 0;
+                        short zeroShort = 0;
+                        int zeroInt = 0;
                         // This first pass zeroes every item with a value of the width it declares:
                         // Byte 1 gets a short and Byte 2 gets an int. Items with any other Byte
                         // keep their previous Value.
@@ -57,11 +57,11 @@ namespace ControllerLib.Business.Component
                             switch (item.Byte)
                             {
                                 case 1:
-                                    item.Value = uintShort;
+                                    item.Value = zeroShort;
                                     item.WritePriority = 1;
                                     break;
                                 case 2:
-                                    item.Value = uintInteger;
+                                    item.Value = zeroInt;
                                     item.WritePriority = 1;
                                     break;
                             }
@@ -248,8 +248,8 @@ namespace ControllerLib.Business.Component
                 arrLog = new System.Collections.ArrayList();
                 arrLog.Add(String.Format("小料排料完成 开始信号， Start-{0}，Request-{1} ", SmallDischargeComplete.Start, SmallDischargeComplete.Request));
                 Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.Control, "Small");
-                var ScaleFormulaModels = listWorkOrders != null && listWorkOrders.Count > 0 ? listWorkOrders[0].ScaleFormulaModels.Where(st => st.ScaleType == ScaleTypeEnum.HostScale ).FirstOrDefault() : null;
-                int currBatch = ScaleFormulaModels != null ? ScaleFormulaModels.CurrentBatch : 0;
+                var hostScaleFormula = listWorkOrders != null && listWorkOrders.Count > 0 ? listWorkOrders[0].ScaleFormulaModels.Where(st => st.ScaleType == ScaleTypeEnum.HostScale ).FirstOrDefault() : null;
+                int currBatch = hostScaleFormula != null ? hostScaleFormula.CurrentBatch : 0;
                 if (listWorkOrders != null && listWorkOrders.Count > 0 && listWorkOrders[0].SmallFormulaModels != null && listWorkOrders[0].SmallFormulaModels.Count > 0)
                 {
                     // The work order number, batch and line are filled in before Start and Request
@@ -340,7 +340,7 @@ namespace ControllerLib.Business.Component
                                         // Only scale discharges whose ScaleType value is 5 or more
                                         // are marked. smallSystemState.Ready is raised as soon as
                                         // any one of them matches.
-                                        if ((int)ScaleDischarge.ScaleType >= 5)
+                                        if (ScaleDischarge.ScaleType >= ScaleTypeEnum.Small_01)
                                         {
                                             ScaleDischarge.KeepReady = true;
                                             smallSystemState.Ready = true;
@@ -448,7 +448,7 @@ namespace ControllerLib.Business.Component
             {
                 // The stamp starts from a placeholder and returns to it after a clear, so counting
                 // starts again from the next stamp received.
-                mTimeStamp = "123";
+                lastCheckedTimeStamp = "123";
                 decimal sameCount = 0;
                 decimal offlineCount = 0;
                 while (true)
@@ -460,13 +460,13 @@ namespace ControllerLib.Business.Component
                             if (isReciveData)
                             {
                                 offlineCount = 0;
-                                if (mTimeStamp.ToString() == tTimeStamp.ToString())
+                                if (lastCheckedTimeStamp.ToString() == lastReceivedTimeStamp.ToString())
                                 {
                                     sameCount += 1;
                                 }
                                 else
                                 {
-                                    mTimeStamp = tTimeStamp.ToString();
+                                    lastCheckedTimeStamp = lastReceivedTimeStamp.ToString();
                                     sameCount = 0;
                                 }
                                 // A stamp left unchanged for six straight polls (sameCount goes 1
@@ -478,7 +478,7 @@ namespace ControllerLib.Business.Component
                                     // again.
                                     isReciveData = false;
                                     sameCount = 0;
-                                    mTimeStamp = "123";
+                                    lastCheckedTimeStamp = "123";
                                     MqttSourceClear();
                                 }
                             }
@@ -542,7 +542,7 @@ namespace ControllerLib.Business.Component
             {
                 // This returns true only when MQTT is connected and GetSmallSystem returns Auto
                 // (the state in which the send loops publish) or the enum value 3 (Running).
-                if (this.SystemState.MQTTConnect && this.SmallSystemState.GetSmallSystem() is MQTTClass.SRunEnum.Auto or (MQTTClass.SRunEnum)3)
+                if (this.SystemState.MQTTConnect && this.SmallSystemState.GetSmallSystem() is MQTTClass.SRunEnum.Auto or MQTTClass.SRunEnum.Running)
                 {
                     return true;
                 }

@@ -270,29 +270,29 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                foreach (Item items in values)
+                foreach (Item item in values)
                 {
-                    if (items.ResultID)
+                    if (item.ResultID)
                     {
-                        switch (items.ClientHandle)
+                        switch (item.ClientHandle)
                         {
                             // Handle 1 also mirrors the remote database connection state. It is
                             // not excluded from the alarm handling below, so a true value is
                             // recorded as an alarm as well.
                             case 1:
-                                SystemState.RemoteDatabaseConnection = (bool)items.Value;
+                                SystemState.RemoteDatabaseConnection = (bool)item.Value;
                                 break;
                         }
 
                         // A new model is built per item: Name becomes the alarm group and
                         // LanguageCode the alarm code.
                         SysAlarmModel sysAlarmModel = new SysAlarmModel();
-                        sysAlarmModel.AlarmGroup = items.Name;
-                        sysAlarmModel.AlarmCode = items.LanguageCode;
+                        sysAlarmModel.AlarmGroup = item.Name;
+                        sysAlarmModel.AlarmCode = item.LanguageCode;
                         sysAlarmModel.MachineID = MachineAttribute.MachineID;
                         // PC alarms use code 1000 here, while scale alarms use 100.
-                        AlarmMsg.AlarmChange(1000, items);
-                        if ((bool)items.Value)
+                        AlarmMsg.AlarmChange(1000, item);
+                        if ((bool)item.Value)
                         {
                             AddMachineAlarm(sysAlarmModel);
                         }
@@ -327,7 +327,7 @@ namespace ControllerLib.Business.Component
                     {
                         if (pclGroup.Items != null)
                         {
-                            List<List<Item>> listItem = new List<List<Item>>();
+                            List<List<Item>> itemChunks = new List<List<Item>>();
                             int TakeNum = 100;
                             // Splits the alarm items into chunks of at most 100, each getting its
                             // own subscription. Take grows by 100 while Skip advances by 100, so
@@ -337,11 +337,11 @@ namespace ControllerLib.Business.Component
                             // the subscription array is empty.
                             for (int i = 0; i < pclGroup.Items.Count; i = i + 100)
                             {
-                                listItem.Add(pclGroup.Items.Take(TakeNum).Skip(i).ToList());
+                                itemChunks.Add(pclGroup.Items.Take(TakeNum).Skip(i).ToList());
                                 TakeNum = TakeNum + 100;
                             }
 
-                            OpcuaAlarmScalesSubscription = new IOpcuaSubscription[listItem.Count()];
+                            OpcuaAlarmScalesSubscription = new IOpcuaSubscription[itemChunks.Count()];
 
                             for (int i = 0; i < OpcuaAlarmScalesSubscription.Length; i++)
                             {
@@ -349,9 +349,9 @@ namespace ControllerLib.Business.Component
                                 // CommType 0 selects ZJSubscription; any other value selects
                                 // OpcuaSubscription.
                                 if (MachineOpcServer.CommType == 0)
-                                { OpcuaAlarmScalesSubscription[i] = new ZJSubscription(MachineOpcuaSession, listItem[i], "Alarm", DataChangeAlarmSubscription); }
+                                { OpcuaAlarmScalesSubscription[i] = new ZJSubscription(MachineOpcuaSession, itemChunks[i], "Alarm", DataChangeAlarmSubscription); }
                                 else
-                                { OpcuaAlarmScalesSubscription[i] = new OpcuaSubscription(MachineOpcuaSession, listItem[i], "Alarm", DataChangeAlarmSubscription); }
+                                { OpcuaAlarmScalesSubscription[i] = new OpcuaSubscription(MachineOpcuaSession, itemChunks[i], "Alarm", DataChangeAlarmSubscription); }
                             }
                         }
 
@@ -527,16 +527,16 @@ namespace ControllerLib.Business.Component
                 if (AreaOpcServer != null)
                 {
 
-                    var AreaDevice = AreaOpcServer.Groups.Where(n => n.Name == "RealTime").FirstOrDefault();
-                    if (AreaDevice != null)
+                    var realTimeGroup = AreaOpcServer.Groups.Where(n => n.Name == "RealTime").FirstOrDefault();
+                    if (realTimeGroup != null)
                     {
-                        if (AreaDevice.Items != null)
+                        if (realTimeGroup.Items != null)
                         {
 
                             if (AreaOpcServer.CommType == 0)
-                            { OpcuaHandshakeAreaSubscription = new ZJSubscription(OpcuaAreaSession, AreaDevice.Items, "Area", DataChangeAreaSubscription); }
+                            { OpcuaHandshakeAreaSubscription = new ZJSubscription(OpcuaAreaSession, realTimeGroup.Items, "Area", DataChangeAreaSubscription); }
                             else
-                            { OpcuaHandshakeAreaSubscription = new OpcuaSubscription(OpcuaAreaSession, AreaDevice.Items, "Area", DataChangeAreaSubscription); }
+                            { OpcuaHandshakeAreaSubscription = new OpcuaSubscription(OpcuaAreaSession, realTimeGroup.Items, "Area", DataChangeAreaSubscription); }
 
                         }
                     }

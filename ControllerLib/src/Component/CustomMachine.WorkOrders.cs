@@ -48,9 +48,9 @@ namespace ControllerLib.Business.Component
                     // The group key holds Batch, CurrentBatch, FormulaNo and FormulaName as well
                     // as the order number. Rows of one order that differ in any of these become
                     // separate WorkOrderModels sharing the same WorkOrderNo.
-                    List<FormulaDetailModel> IList = this.chFormulaDetailModel.ConvertToList(ds.Tables[0]);
+                    List<FormulaDetailModel> formulaDetails = this.chFormulaDetailModel.ConvertToList(ds.Tables[0]);
                     //按产线 工单分组
-                    var workOrderGroup = IList.GroupBy(lw => new
+                    var workOrderGroup = formulaDetails.GroupBy(lw => new
                     {
                         lw.LineNo,
                         lw.BU_Code,
@@ -195,15 +195,15 @@ namespace ControllerLib.Business.Component
                         {
                             // This filter keeps every scale number above 0, not just 1 to 4. Any
                             // such scale in the section is listed in the discharge.
-                            var ScaleGroup = groupItem.ToList().Where(sn => sn.ScaleNo > 0).GroupBy(ft => new
+                            var sectionGroups = groupItem.ToList().Where(sn => sn.ScaleNo > 0).GroupBy(ft => new
                             {
                                 ft.Section
                             });
                             // Discharge sections run in ascending Section order, matching the
                             // section order used for weighing.
-                            foreach (var itemScale in ScaleGroup.OrderBy(k => k.Key.Section))
+                            foreach (var sectionGroup in sectionGroups.OrderBy(k => k.Key.Section))
                             {
-                                var workOrderSectionGroup = itemScale.ToList().GroupBy(ft => new
+                                var scaleGroups = sectionGroup.ToList().GroupBy(ft => new
                                 {
                                     ft.ScaleNo
                                 });
@@ -215,15 +215,15 @@ namespace ControllerLib.Business.Component
                                     CurrentBatch = WorkOrder.CurrentBatch,
                                     FormulaNo = WorkOrder.FormulaNo,
                                     SectionDischargeStatus = SectionDischargeEnum.WaitingDischarge,
-                                    Section = itemScale.Key.Section
+                                    Section = sectionGroup.Key.Section
                                 };
                                 SectionDischarge.ScaleDischarges = new List<ScaleDischargeModel>();
-                                foreach (var itemSection in workOrderSectionGroup)
+                                foreach (var scaleGroup in scaleGroups)
                                 {
                                     SectionDischarge.ScaleDischarges.Add(new ScaleDischargeModel()
                                     {
-                                        ScaleType = (ScaleTypeEnum)itemSection.Key.ScaleNo,
-                                        Interval = itemSection.First().Interval
+                                        ScaleType = (ScaleTypeEnum)scaleGroup.Key.ScaleNo,
+                                        Interval = scaleGroup.First().Interval
                                     });
                                 }
 
@@ -258,9 +258,9 @@ namespace ControllerLib.Business.Component
                 DataSet ds = dboWorkOrder.GetUpdateFormulaDetail(strWorkOrderNO, MachineAttribute.MachineID);
                 if (ds != null && ds.Tables.Count > 0)
                 {
-                    List<FormulaDetailModel> IList = this.chFormulaDetailModel.ConvertToList(ds.Tables[0]);
+                    List<FormulaDetailModel> formulaDetails = this.chFormulaDetailModel.ConvertToList(ds.Tables[0]);
                     //按产线 工单分组
-                    var workOrderGroup = IList.GroupBy(lw => new
+                    var workOrderGroup = formulaDetails.GroupBy(lw => new
                     {
                         lw.LineNo,
                         lw.WorkOrderNo,

@@ -281,8 +281,8 @@ namespace ControllerLib.Business.Component
 
         #region MQTT
         bool isReciveData = false;
-        string mTimeStamp = "";
-        string tTimeStamp = "";
+        string lastCheckedTimeStamp = "";
+        string lastReceivedTimeStamp = "";
         /// <summary>
         /// 称量中
         /// </summary>
@@ -326,8 +326,8 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                // The constructor runs inside one try block. If any step throws, the error is only
-                // logged, and every field assigned after that step stays null.
+                // The constructor runs inside one try block. If any step throws, the error is
+                // logged and rethrown (see the catch).
                 this.systemConfig = systemConfig;
                 listWorkOrders = new PList<WorkOrderModel>();
                 listWorkOrders.OnDeleteALL += ListWorkOrders_OnDeleteALL;
@@ -508,7 +508,7 @@ namespace ControllerLib.Business.Component
                 for(int i = 0; i<SmallScaleAttributes.Count();i++)
                 {
                     SmallScaleAttributes[i] = new MonitorJsonFormat.ScaleAttribute();
-                    SmallScaleAttributes[i].ScaleType = (i+5);
+                    SmallScaleAttributes[i].ScaleType = (int)ScaleTypeEnum.Small_01 + i;
                 }
                 //MQTT
                 InitLoadSmallMQTT();
