@@ -215,7 +215,7 @@ namespace ControllerLib.Business.Component
                 #region 添加物料秤
                 // FirstOrDefault yields null when no server matches CommType with Num 80. The null
                 // server is still passed on to OpcuaConfig and SubScaleEx.
-                Server oScaleAdd = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType && nn.Num == 80).FirstOrDefault();
+                Server oScaleAdd = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType && nn.Num == (int)OpcServerEnum.SubScale).FirstOrDefault();
                 IOpcuaConfig opcuaScaleAdd = new OpcuaConfig(oScaleAdd);
                 SubScale = new SubScaleEx(systemConfig, new ScaleAttribute() { ScaleType = ScaleTypeEnum.HostScale }, opcuaScaleAdd, oScaleAdd, LanguageDic);
                 SubScale.OnAlarm += Scale_OnAlarm;
@@ -248,7 +248,7 @@ namespace ControllerLib.Business.Component
                 // details stay empty, while the header fields keep their previous values, and
                 // subscribers still receive CurrentWorkOrder.
                 WorkOrderModel wo = listWorkOrders.Where(wps => wps.WorkOrderProductionEnum == WorkOrderProductionEnum.InProduction).FirstOrDefault();
-                if (wo != null && wo.ScaleFormulaModels != null && wo.ScaleFormulaModels.Count(ft => ft.ScaleType > 0) > 0)
+                if (wo != null && wo.ScaleFormulaModels != null && wo.ScaleFormulaModels.Count(ft => ft.ScaleType > ScaleTypeEnum.RubberScale) > 0)
                 {
                     CurrentWorkOrder.WorkOrderNo = wo.WorkOrderNo;
                     CurrentWorkOrder.FormulaNo = wo.FormulaNo;
@@ -261,7 +261,7 @@ namespace ControllerLib.Business.Component
                     {
                         // Scale type 0 is excluded here and in the condition above. Only scales
                         // with a nonzero type contribute details.
-                        if ((int)sf.ScaleType != 0)
+                        if (sf.ScaleType != ScaleTypeEnum.RubberScale)
                         {
                             if (sf.SectionFormulaModels != null)
                             {
@@ -355,7 +355,7 @@ namespace ControllerLib.Business.Component
                             // Only the first order's state is written to the database, but every
                             // loaded order is marked InProduction in memory. Later lookups always
                             // take the first InProduction order.
-                            OnUpdateWorkOrderState(listWorkOrders[0].WorkOrderNo, 2);
+                            OnUpdateWorkOrderState(listWorkOrders[0].WorkOrderNo, (int)WorkOrderStatus.Produce);
                             listWorkOrders.ForEach(ps => ps.WorkOrderProductionEnum = WorkOrderProductionEnum.InProduction);
                             RefreshCurrentBatchFormula();
 
@@ -1106,7 +1106,7 @@ namespace ControllerLib.Business.Component
                 // The query runs outside the lock, so the shared ListLock is held only while the
                 // collection is rebuilt. If the query throws, the previous schedule stays. If it
                 // returns no rows, the schedule ends up empty.
-                DataTable dtWorkOrder = dboWorkOrder.GetWorkOrderList(2);
+                DataTable dtWorkOrder = dboWorkOrder.GetWorkOrderList((int)WorkOrderStatus.Produce);
                 lock (MachineAttribute.ListLock)
                 {
                     ScheduleModels.Clear();
@@ -1118,7 +1118,7 @@ namespace ControllerLib.Business.Component
                         {
                             // SerialNo numbers the rows from 1 in query order. Batch is read from
                             // TargetBatchNum and TargetBatch from BatchNum.
-                            WorkOrderModel mixer = new WorkOrderModel()
+                            WorkOrderModel scheduleRow = new WorkOrderModel()
                             {
                                 SerialNo = i.ToString(),
                                 WorkOrderNo = dr["WorkOrderNo"].ToString(),
@@ -1130,7 +1130,7 @@ namespace ControllerLib.Business.Component
                                 FinishWeight = dr["FinishWeight"] != DBNull.Value ? (decimal)double.Parse(dr["FinishWeight"].ToString()) : 0,
                                 LineNo = dr["LineID"].ToString(),
                             };
-                            ScheduleModels.Add(mixer);
+                            ScheduleModels.Add(scheduleRow);
                             i++;
                         }
                     }
@@ -1211,7 +1211,7 @@ namespace ControllerLib.Business.Component
                 }
                 // Every alarm change is passed on for display, whether the alarm is raised or
                 // cleared. 80 is the same number used to pick the scale server in the constructor.
-                AlarmMsg.AlarmChange(80, AlarmItem);
+                AlarmMsg.AlarmChange((int)OpcServerEnum.SubScale, AlarmItem);
                 // Only a raised alarm (Value true) is stored in the database; a cleared alarm only
                 // updates the display. Value must be a bool, otherwise the cast throws and the
                 // catch logs it.

@@ -64,7 +64,7 @@ namespace ControllerLib.Business.Component
                 // With UseHighMixerControl, the Num 20 server replaces the Num 10 one, even if no
                 // Num 20 server exists.
                 if (MachineAttribute.UseHighMixerControl)
-                    MixerMachineOpcServer = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType & nn.Num == 20).FirstOrDefault();
+                    MixerMachineOpcServer = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType & nn.Num == (int)OpcServerEnum.HighMixer).FirstOrDefault();
 
                 // A null server throws here. The catch below logs it, and then neither the mixer
                 // nor the process databases are set up.

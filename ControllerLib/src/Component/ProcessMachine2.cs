@@ -108,11 +108,11 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                WorkOrderCompletionModel wos = new WorkOrderCompletionModel();
-                wos.WorkOrderNo = MixerMachine.CurrentWorkOrder.WorkOrderNo;
-                wos.Batch = MixerMachine.CurrentWorkOrder.CurrentBatch;
-                AddWorkOrderCompletion(wos);
-                UpdateWorkOrderFinishBatch(wos.WorkOrderNo, wos.Batch);
+                WorkOrderCompletionModel completion = new WorkOrderCompletionModel();
+                completion.WorkOrderNo = MixerMachine.CurrentWorkOrder.WorkOrderNo;
+                completion.Batch = MixerMachine.CurrentWorkOrder.CurrentBatch;
+                AddWorkOrderCompletion(completion);
+                UpdateWorkOrderFinishBatch(completion.WorkOrderNo, completion.Batch);
 
                 short PEAK = (int)MESPEAK_TYPE.CANCEL_PEAK;
 

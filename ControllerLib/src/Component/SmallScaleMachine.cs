@@ -206,7 +206,7 @@ namespace ControllerLib.Business.Component
 
                 // The machine itself is server Num 90 with the machine's CommType. Scale i uses 90
                 // plus its ScaleNo, so ScaleNo 2 uses Num 92.
-                MachineOpcServer = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType && nn.Num == 90).FirstOrDefault();
+                MachineOpcServer = OpcServers.Where(nn => nn.CommType == MachineAttribute.CommType && nn.Num == (int)OpcServerEnum.SmallScale).FirstOrDefault();
                 OpcuaConfig = new OpcuaConfig(MachineOpcServer);
 
                 MachineOpcuaSession = new OpcuaSession(OpcuaConfig, MachineOpcServer, "");
@@ -419,7 +419,7 @@ namespace ControllerLib.Business.Component
                         }
 
                         // 90 is the same number the constructor uses to pick the machine server.
-                        AlarmMsg.AlarmChange(90, AlarmItem);
+                        AlarmMsg.AlarmChange((int)OpcServerEnum.SmallScale, AlarmItem);
 
                         // A record is written for each notification with value true; a false value
                         // only updates AlarmMsg.
@@ -1127,8 +1127,8 @@ namespace ControllerLib.Business.Component
                     // The order may discharge only when every scale entry has reached Complete.
                     // With three scales and two Complete, this call only logs and waits for the
                     // third scale's data event.
-                    int AfterDischargingCount = workOrder.ListScales.Where(se =>  se.ScaleState ==ScaleStateEnum.Complete).Count();
-                    if (AfterDischargingCount == workOrder.ListScales.Count)
+                    int completeScaleCount = workOrder.ListScales.Where(se =>  se.ScaleState ==ScaleStateEnum.Complete).Count();
+                    if (completeScaleCount == workOrder.ListScales.Count)
                     {
                         //秤的工单批次生产完成 可以下料
                         arrLog = new ArrayList();
@@ -1231,8 +1231,8 @@ namespace ControllerLib.Business.Component
                     // This runs once for each scale that finishes discharging. Only the call after
                     // the last scale reaches AfterDischarging moves the order on; with two scales,
                     // the first call finds 1 of 2 and does nothing.
-                    int PipingCount = workOrder.ListScales.Where(se => se.ScaleState == ScaleStateEnum.AfterDischarging).Count();
-                    if (PipingCount == workOrder.ListScales.Count)
+                    int dischargedScaleCount = workOrder.ListScales.Where(se => se.ScaleState == ScaleStateEnum.AfterDischarging).Count();
+                    if (dischargedScaleCount == workOrder.ListScales.Count)
                     {
                         //调度下料完成
                         workOrder.WoState = WorkOrderStateEnum.AwaitDischarge;
@@ -1563,10 +1563,10 @@ namespace ControllerLib.Business.Component
             {
                 lock (lockWorkOrder)
                 {
-                    JsonSerializer js1 = new JsonSerializer();
-                    StringReader str1 = new StringReader(SubMsg);
-                    object ResulWorkOrder = js1.Deserialize(new JsonTextReader(str1), typeof(MQTTClass.MWorkOrder));
-                    MWorkOrder receiveWorkOrder = ResulWorkOrder as MWorkOrder;
+                    JsonSerializer serializer = new JsonSerializer();
+                    StringReader sr = new StringReader(SubMsg);
+                    object oWorkOrder = serializer.Deserialize(new JsonTextReader(sr), typeof(MQTTClass.MWorkOrder));
+                    MWorkOrder receiveWorkOrder = oWorkOrder as MWorkOrder;
                     // An order is accepted only while the run button state is Running and no
                     // queued order has the same line, order number and batch. Anything else is
                     // dropped without a reply. A payload that deserializes to null throws here and
@@ -1591,18 +1591,18 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                JsonSerializer js1 = new JsonSerializer();
-                StringReader str1 = new StringReader(SubMsg);
-                object ResulWorkOrder = js1.Deserialize(new JsonTextReader(str1), typeof(MQTTClass.Handshake));
-                Handshake receiveWorkOrder = ResulWorkOrder as MQTTClass.Handshake;
+                JsonSerializer serializer = new JsonSerializer();
+                StringReader sr = new StringReader(SubMsg);
+                object oHandshake = serializer.Deserialize(new JsonTextReader(sr), typeof(MQTTClass.Handshake));
+                Handshake receivedHandshake = oHandshake as MQTTClass.Handshake;
 
-                if (receiveWorkOrder.LineNo == 1 || receiveWorkOrder.LineNo==3)
+                if (receivedHandshake.LineNo == 1 || receivedHandshake.LineNo==3)
                 {
-                    if (receiveWorkOrder.Start && receiveWorkOrder.Request)
+                    if (receivedHandshake.Start && receivedHandshake.Request)
                     {
-                        SmallCallHandshake_01.FormulaCode = receiveWorkOrder.FormulaCode;
-                        SmallCallHandshake_01.LineNo = receiveWorkOrder.LineNo;
-                        SmallCallHandshake_01.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
+                        SmallCallHandshake_01.FormulaCode = receivedHandshake.FormulaCode;
+                        SmallCallHandshake_01.LineNo = receivedHandshake.LineNo;
+                        SmallCallHandshake_01.WorkOrderNo = receivedHandshake.WorkOrderNo;
                     }
                     else
                     {
@@ -1613,9 +1613,9 @@ namespace ControllerLib.Business.Component
                         // 0.
                         if (SmallCallHandshake_01.Receive && SmallCallHandshake_01.Complete)
                         {
-                            SmallCallHandshake_01.FormulaCode = receiveWorkOrder.FormulaCode;
-                            SmallCallHandshake_01.LineNo = receiveWorkOrder.LineNo;
-                            SmallCallHandshake_01.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
+                            SmallCallHandshake_01.FormulaCode = receivedHandshake.FormulaCode;
+                            SmallCallHandshake_01.LineNo = receivedHandshake.LineNo;
+                            SmallCallHandshake_01.WorkOrderNo = receivedHandshake.WorkOrderNo;
                         }
                         else
                         {
@@ -1626,24 +1626,24 @@ namespace ControllerLib.Business.Component
                     }
 
 
-                    SmallCallHandshake_01.Start = receiveWorkOrder.Start;
-                    SmallCallHandshake_01.Request = receiveWorkOrder.Request;
+                    SmallCallHandshake_01.Start = receivedHandshake.Start;
+                    SmallCallHandshake_01.Request = receivedHandshake.Request;
                 }
-                else if (receiveWorkOrder.LineNo == 2 || receiveWorkOrder.LineNo == 4)
+                else if (receivedHandshake.LineNo == 2 || receivedHandshake.LineNo == 4)
                 {
-                    if (receiveWorkOrder.Start && receiveWorkOrder.Request)
+                    if (receivedHandshake.Start && receivedHandshake.Request)
                     {
-                        SmallCallHandshake_02.FormulaCode = receiveWorkOrder.FormulaCode;
-                        SmallCallHandshake_02.LineNo = receiveWorkOrder.LineNo;
-                        SmallCallHandshake_02.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
+                        SmallCallHandshake_02.FormulaCode = receivedHandshake.FormulaCode;
+                        SmallCallHandshake_02.LineNo = receivedHandshake.LineNo;
+                        SmallCallHandshake_02.WorkOrderNo = receivedHandshake.WorkOrderNo;
                     }
                     else
                     {
                         if (SmallCallHandshake_02.Receive && SmallCallHandshake_02.Complete)
                         {
-                            SmallCallHandshake_02.FormulaCode = receiveWorkOrder.FormulaCode;
-                            SmallCallHandshake_02.LineNo = receiveWorkOrder.LineNo;
-                            SmallCallHandshake_02.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
+                            SmallCallHandshake_02.FormulaCode = receivedHandshake.FormulaCode;
+                            SmallCallHandshake_02.LineNo = receivedHandshake.LineNo;
+                            SmallCallHandshake_02.WorkOrderNo = receivedHandshake.WorkOrderNo;
                         }
                         else
                         {
@@ -1652,8 +1652,8 @@ namespace ControllerLib.Business.Component
                             SmallCallHandshake_02.WorkOrderNo = "";
                         }
                     }
-                    SmallCallHandshake_02.Start = receiveWorkOrder.Start;
-                    SmallCallHandshake_02.Request = receiveWorkOrder.Request;
+                    SmallCallHandshake_02.Start = receivedHandshake.Start;
+                    SmallCallHandshake_02.Request = receivedHandshake.Request;
                 }
             }
             catch (Exception ex)
@@ -1666,35 +1666,35 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                JsonSerializer js1 = new JsonSerializer();
-                StringReader str1 = new StringReader(SubMsg);
-                object ResulWorkOrder = js1.Deserialize(new JsonTextReader(str1), typeof(MQTTClass.Handshake));
-                Handshake receiveWorkOrder = ResulWorkOrder as MQTTClass.Handshake;
+                JsonSerializer serializer = new JsonSerializer();
+                StringReader sr = new StringReader(SubMsg);
+                object oHandshake = serializer.Deserialize(new JsonTextReader(sr), typeof(MQTTClass.Handshake));
+                Handshake receivedHandshake = oHandshake as MQTTClass.Handshake;
 
-                if (receiveWorkOrder.LineNo == 1 || receiveWorkOrder.LineNo == 3)
+                if (receivedHandshake.LineNo == 1 || receivedHandshake.LineNo == 3)
                 {
                     // Order number and batch are taken only when Start and Request are both set,
                     // while LineNo follows every message. A release message therefore keeps the
                     // identifiers of the request it ends.
-                    if (receiveWorkOrder.Start && receiveWorkOrder.Request)
+                    if (receivedHandshake.Start && receivedHandshake.Request)
                     {
-                        HandshakeDischareComplete_01.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
-                        HandshakeDischareComplete_01.Batch = receiveWorkOrder.Batch;
+                        HandshakeDischareComplete_01.WorkOrderNo = receivedHandshake.WorkOrderNo;
+                        HandshakeDischareComplete_01.Batch = receivedHandshake.Batch;
                     }
-                    HandshakeDischareComplete_01.LineNo = receiveWorkOrder.LineNo;
-                    HandshakeDischareComplete_01.Start = receiveWorkOrder.Start;
-                    HandshakeDischareComplete_01.Request = receiveWorkOrder.Request;
+                    HandshakeDischareComplete_01.LineNo = receivedHandshake.LineNo;
+                    HandshakeDischareComplete_01.Start = receivedHandshake.Start;
+                    HandshakeDischareComplete_01.Request = receivedHandshake.Request;
                 }
-                else if (receiveWorkOrder.LineNo == 2 || receiveWorkOrder.LineNo == 4)
+                else if (receivedHandshake.LineNo == 2 || receivedHandshake.LineNo == 4)
                 {
-                    if (receiveWorkOrder.Start && receiveWorkOrder.Request)
+                    if (receivedHandshake.Start && receivedHandshake.Request)
                     {
-                        HandshakeDischareComplete_02.WorkOrderNo = receiveWorkOrder.WorkOrderNo;
-                        HandshakeDischareComplete_02.Batch = receiveWorkOrder.Batch;
+                        HandshakeDischareComplete_02.WorkOrderNo = receivedHandshake.WorkOrderNo;
+                        HandshakeDischareComplete_02.Batch = receivedHandshake.Batch;
                     }
-                    HandshakeDischareComplete_02.LineNo = receiveWorkOrder.LineNo;
-                    HandshakeDischareComplete_02.Start = receiveWorkOrder.Start;
-                    HandshakeDischareComplete_02.Request = receiveWorkOrder.Request;
+                    HandshakeDischareComplete_02.LineNo = receivedHandshake.LineNo;
+                    HandshakeDischareComplete_02.Start = receivedHandshake.Start;
+                    HandshakeDischareComplete_02.Request = receivedHandshake.Request;
                 }
             }
             catch (Exception ex)
@@ -1738,7 +1738,7 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -1762,7 +1762,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1777,7 +1777,7 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     while (true)
                     {
@@ -1799,7 +1799,7 @@ namespace ControllerLib.Business.Component
                         System.Threading.Thread.Sleep(1000);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1811,7 +1811,7 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     while (true)
                     {
@@ -1838,7 +1838,7 @@ namespace ControllerLib.Business.Component
                         System.Threading.Thread.Sleep(1000);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1853,7 +1853,7 @@ namespace ControllerLib.Business.Component
             try
             {
                 if (icmqtt == null) return;
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -1894,7 +1894,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1909,7 +1909,7 @@ namespace ControllerLib.Business.Component
             try
             {
                 if (icmqtt == null) return;
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -1926,7 +1926,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1942,7 +1942,7 @@ namespace ControllerLib.Business.Component
             try
             {
                 if (icmqtt == null) return;
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -1964,7 +1964,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -1979,7 +1979,7 @@ namespace ControllerLib.Business.Component
             try
             {
                 if (icmqtt == null) return;
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -1996,7 +1996,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -2004,16 +2004,16 @@ namespace ControllerLib.Business.Component
             }
         }
 
-        bool HCCL = false;
+        bool callTurnIsSlot01 = false;
         /// <summary>
-        /// Serves the two call slots in turn. HCCL flips after each pass, and a pass runs every 1.5
+        /// Serves the two call slots in turn. callTurnIsSlot01 flips after each pass, and a pass runs every 1.5
         /// s only while the run button state is Running, so each slot is checked every 3 s.
         /// </summary>
         private void SendSmallCallHandshake()
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -2021,7 +2021,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (MachineAttribute.SystemButtonRun == SRunEnum.Running)
                             {
-                                if (HCCL)
+                                if (callTurnIsSlot01)
                                 {
                                     if (SmallCallHandshake_01.Start && SmallCallHandshake_01.Request)
                                     {
@@ -2129,7 +2129,7 @@ namespace ControllerLib.Business.Component
                                         }
                                     }
                                 }
-                                HCCL = !HCCL;
+                                callTurnIsSlot01 = !callTurnIsSlot01;
                             }
                             System.Threading.Thread.Sleep(1500);
                         }
@@ -2139,7 +2139,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -2147,7 +2147,7 @@ namespace ControllerLib.Business.Component
             }
         }
 
-        bool HDCL = false;
+        bool dischargeTurnIsSlot01 = false;
         /// <summary>
         /// Uses the same turn-taking as SendSmallCallHandshake on a 1 s tick, so each discharge
         /// slot is served every 2 s. Unlike the call loop, an acknowledgement with the current
@@ -2157,7 +2157,7 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -2165,7 +2165,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (MachineAttribute.SystemButtonRun == SRunEnum.Running)
                             {
-                                if (HDCL)
+                                if (dischargeTurnIsSlot01)
                                 {
                                     // Receive and Complete follow the line's Start and Request. A
                                     // mixed state leaves them as they were but is still
@@ -2216,7 +2216,7 @@ namespace ControllerLib.Business.Component
                                         icmqtt.Publish(string.Format(SmallMQTTSetting.PubTopic, HandshakeDischareComplete_02.LineNo, "SmallDischarge"), AckStr, Protocol.MqttQualityOfServiceLevel.AtMostOnce);
                                     }
                                 }
-                                HDCL = !HDCL;
+                                dischargeTurnIsSlot01 = !dischargeTurnIsSlot01;
                             }
                             System.Threading.Thread.Sleep(1000);
                         }
@@ -2226,19 +2226,19 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
                 Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
             }
         }
-        bool HST = false;
+        bool resetTurnIsSlot01 = false;
         private void SendSmallResetHandshake()
         {
             try
             {
-                Task taskclick = new Task(() =>
+                Task publishTask = new Task(() =>
                 {
                     try
                     {
@@ -2246,7 +2246,7 @@ namespace ControllerLib.Business.Component
                         {
                             if (MachineAttribute.SystemButtonRun == SRunEnum.Running)
                             {
-                                if (HST)
+                                if (resetTurnIsSlot01)
                                 {
                                     if (HandshakeReset_01.Start && HandshakeReset_01.Request)
                                     {
@@ -2296,7 +2296,7 @@ namespace ControllerLib.Business.Component
                                         icmqtt.Publish(string.Format(SmallMQTTSetting.PubTopic, HandshakeReset_02.LineNo, "SmallReset"), AckStr, Protocol.MqttQualityOfServiceLevel.AtMostOnce);
                                     }
                                 }
-                                HST = !HST;
+                                resetTurnIsSlot01 = !resetTurnIsSlot01;
                             }
                             System.Threading.Thread.Sleep(1000);
                         }
@@ -2306,7 +2306,7 @@ namespace ControllerLib.Business.Component
                         Log.GetIns().WriteErrorLog(ex, LogType.SYS_FATAL);
                     }
                 });
-                taskclick.Start();
+                publishTask.Start();
             }
             catch (Exception ex)
             {
@@ -2338,7 +2338,7 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add(string.Format("1线工单号{0},1线批次{1}", HandshakeDischareComplete_01.WorkOrderNo, HandshakeDischareComplete_01.Batch));
                 Common.Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Small");
-                int i = ListWorkOrders.RemoveAll(w => w.WoState == WorkOrderStateEnum.Done && w.WorkOrderNo == HandshakeDischareComplete_01.WorkOrderNo && w.LineNo == HandshakeDischareComplete_01.LineNo);
+                ListWorkOrders.RemoveAll(w => w.WoState == WorkOrderStateEnum.Done && w.WorkOrderNo == HandshakeDischareComplete_01.WorkOrderNo && w.LineNo == HandshakeDischareComplete_01.LineNo);
                 ScaleDischargeRun();
             }
             catch (Exception ex)
@@ -2367,7 +2367,7 @@ namespace ControllerLib.Business.Component
                 arrLog = new ArrayList();
                 arrLog.Add(string.Format("2线工单号{0},2线批次{1}", HandshakeDischareComplete_02.WorkOrderNo, HandshakeDischareComplete_02.Batch));
                 Common.Log.GetIns().WriteReadmeLog(arrLog, LogType.PROCESS, "Small");
-                int i = ListWorkOrders.RemoveAll(w => w.WoState == WorkOrderStateEnum.Done && w.WorkOrderNo == HandshakeDischareComplete_02.WorkOrderNo && w.LineNo == HandshakeDischareComplete_02.LineNo);
+                ListWorkOrders.RemoveAll(w => w.WoState == WorkOrderStateEnum.Done && w.WorkOrderNo == HandshakeDischareComplete_02.WorkOrderNo && w.LineNo == HandshakeDischareComplete_02.LineNo);
                 ScaleDischargeRun();
             }
             catch (Exception ex)
