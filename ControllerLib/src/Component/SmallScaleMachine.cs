@@ -321,15 +321,6 @@ namespace ControllerLib.Business.Component
                     Group groupAlarm = MachineOpcServer.Groups.Where(n => n.Name == "Alarm" && n.Num == 1).FirstOrDefault();
                     if (groupAlarm != null && groupAlarm.Items != null)
                     {//每100个分一组进行采集
-                        int len = 0;
-                        if(MachineOpcServer.CommType == 0)
-                        {
-                            len = groupAlarm.Items.Count;
-                        }
-                        else
-                        {
-                            len = 100;
-                        }
                           
                         List<List<Item>> itemsList = new List<List<Item>>();
                         int take = 100;

@@ -532,37 +532,37 @@ namespace ControllerLib.Business.Scales
                 List<WeighingRecordModel> WeighingRecordModels = new List<WeighingRecordModel>();
                 if (this.MeasuringSection != null && this.MeasuringSection.FormulaDetailModels != null)
                 {
-                    foreach (var Item in this.MeasuringSection.FormulaDetailModels)
+                    foreach (var step in this.MeasuringSection.FormulaDetailModels)
                     {
-                        foreach (var TagItem in ItemValues.Where(t => t.ServerHandle == Item.Sequence))
+                        foreach (var TagItem in ItemValues.Where(t => t.ServerHandle == step.Sequence))
                         {
-                            if (TagItem.Name == "Weight") Item.ActualValue = (decimal)ItemValue(TagItem);
-                            else if (TagItem.Name == "HighSpeed") Item.HighSpeedTime = (int)ItemValue(TagItem);
-                            else if (TagItem.Name == "LowSpeed") Item.LowSpeedTime = (int)ItemValue(TagItem);
+                            if (TagItem.Name == "Weight") step.ActualValue = (decimal)ItemValue(TagItem);
+                            else if (TagItem.Name == "HighSpeed") step.HighSpeedTime = (int)ItemValue(TagItem);
+                            else if (TagItem.Name == "LowSpeed") step.LowSpeedTime = (int)ItemValue(TagItem);
                         }
                         if (this.CurrentWorkOrder != null && this.CurrentWorkOrder.FormulaDetailModels != null)
                         {
                             foreach (var Detail in this.CurrentWorkOrder.FormulaDetailModels.Where(d => d.ScaleNo == (int)this.ScaleProperty.ScaleType
-                                                   && d.Section == this.MeasuringSection.Section && d.Sequence == Item.Sequence))
+                                                   && d.Section == this.MeasuringSection.Section && d.Sequence == step.Sequence))
                             {
-                                Detail.ActualValue = Item.ActualValue;
+                                Detail.ActualValue = step.ActualValue;
                             }
                         }
-                        if (Item.ActualValue > 0)
+                        if (step.ActualValue > 0)
                         {
                             WeighingRecordModel WeighingRecordModel = new WeighingRecordModel();
                             WeighingRecordModel.WorkOrderNo = this.MeasuringSection.WorkOrderNo;
-                            WeighingRecordModel.WeighingValue = (double)Item.ActualValue;
-                            WeighingRecordModel.AreaNo = Item.AreaNo + 1;
+                            WeighingRecordModel.WeighingValue = (double)step.ActualValue;
+                            WeighingRecordModel.AreaNo = step.AreaNo + 1;
                             WeighingRecordModel.Batch = this.MeasuringSection.CurrentBatch;
-                            WeighingRecordModel.BucketNo = Item.BarrelNo;
-                            WeighingRecordModel.ChannelNo = Item.ChannelNo;
-                            WeighingRecordModel.MaterialNo = Item.MaterialNo;
+                            WeighingRecordModel.BucketNo = step.BarrelNo;
+                            WeighingRecordModel.ChannelNo = step.ChannelNo;
+                            WeighingRecordModel.MaterialNo = step.MaterialNo;
                             WeighingRecordModel.ScaleNo = ((int)this.ScaleProperty.ScaleType).ToString();
                             WeighingRecordModel.StepNo = this.MeasuringSection.Section;
-                            WeighingRecordModel.StartTime = (Item.StartTime < DateTime.Now.AddYears(-1) ? DateTime.Now : Item.StartTime).ToString("yyyy-MM-dd HH:mm:ss.fff");
-                            WeighingRecordModel.HighSpeedTime = Item.HighSpeedTime;
-                            WeighingRecordModel.LowSpeedTime = Item.LowSpeedTime;
+                            WeighingRecordModel.StartTime = (step.StartTime < DateTime.Now.AddYears(-1) ? DateTime.Now : step.StartTime).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            WeighingRecordModel.HighSpeedTime = step.HighSpeedTime;
+                            WeighingRecordModel.LowSpeedTime = step.LowSpeedTime;
                             WeighingRecordModel.OperatorID = MachineAttribute.UserName ?? "";
                             WeighingRecordModels.Add(WeighingRecordModel);
                         }

@@ -1,5 +1,6 @@
 using Common;
 using ControllerDAL;
+using ControllerLib.Business.Enum;
 using ControllerLib.Business.Model;
 using Opc.Ua.Reference.Client;
 using Opc.Ua.Reference.Client.Device;
@@ -503,20 +504,20 @@ namespace ControllerLib.Business.Scales
                 // zero, both with WritePriority 1. Items the order does not match below are
                 // therefore sent as zero instead of keeping a previous batch's value. Items with
                 // any other Byte keep whatever they last held.
-                Int16 model = 0;
-                Int32 recipetSelect = 0;
+                Int16 zeroShort = 0;
+                Int32 zeroInt = 0;
 
                 foreach (var item in OpcuaGroupFormula.Items)
                 {
                     switch (item.Byte)
                     {
                         case 1:
-                            item.Value = model;
+                            item.Value = zeroShort;
                             item.WritePriority = 1;
                             break;
 
                         case 2:
-                            item.Value = recipetSelect;
+                            item.Value = zeroInt;
                             item.WritePriority = 1;
                             break;
                     }
@@ -562,11 +563,11 @@ namespace ControllerLib.Business.Scales
                                     // conversion throw OverflowException. That exception reaches
                                     // the outer catch before the write task is created, so nothing
                                     // is written and isFormulaWrite stays true.
-                                    item.Value = (Int16)Math.Floor((decimal)s.SetValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.SetValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.SetValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.SetValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -577,11 +578,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.Speed * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.Speed * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.Speed * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.Speed * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -592,11 +593,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.Drop * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.Drop * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.Drop * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.Drop * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -607,11 +608,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.StopValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.StopValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.StopValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.StopValue * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -622,11 +623,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.OverproofDown * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.OverproofDown * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.OverproofDown * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.OverproofDown * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -637,11 +638,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.OverproofUp * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.OverproofUp * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.OverproofUp * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.OverproofUp * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -653,11 +654,11 @@ namespace ControllerLib.Business.Scales
                             {
                                 if (item.Byte == 1)
                                 {
-                                    item.Value = (Int16)Math.Floor((decimal)s.Inch * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int16)Math.Floor(s.Inch * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 else
                                 {
-                                    item.Value = (Int32)Math.Floor((decimal)s.Inch * (decimal)(Math.Pow(10, item.DecimalDigit)));
+                                    item.Value = (Int32)Math.Floor(s.Inch * (decimal)(Math.Pow(10, item.DecimalDigit)));
                                 }
                                 break;
                             }
@@ -832,7 +833,7 @@ namespace ControllerLib.Business.Scales
                             var info = ScalesInfo.ListFormulaDetails.Where(spp => spp.Sequence == AttributeIndex).OrderBy(s => s.Sequence).FirstOrDefault();
                             if (info != null)
                             {
-                                info.MeteringEnum = 1;
+                                info.MeteringEnum = (int)MeteringEnum.Metering;
                                 info.StartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                                 this.ScaleProperty.TankNo = info.BucketNo;
                                 this.ScaleProperty.MaterialNo = info.MaterialNo;
@@ -919,7 +920,7 @@ namespace ControllerLib.Business.Scales
                             var info = ScalesInfo.ListFormulaDetails.Where(spp => spp.Sequence == handle).OrderBy(s => s.Sequence).FirstOrDefault();
                             if (info != null)
                             {
-                                info.MeteringEnum = 2;
+                                info.MeteringEnum = (int)MeteringEnum.MeteringComplete;
                                 // The first returned item is taken as the weight and must hold a
                                 // boxed Int32 whatever its Byte. Raw 25050 with DecimalDigit 2
                                 // gives an ActualValue of 250.5. MeteringEnum 2 marks the channel
@@ -1164,41 +1165,41 @@ namespace ControllerLib.Business.Scales
                             // HighSpeed and LowSpeed from the items whose ServerHandle equals its
                             // Sequence; a detail with no matching item keeps its previous values.
                             ScalesInfo.ScaleState = MQTTClass.ScaleStateEnum.TaskComplete;
-                            foreach (var j in ScalesInfo.ListFormulaDetails)
+                            foreach (var detail in ScalesInfo.ListFormulaDetails)
                             {
-                                foreach (var m in ItemValues.Where(t => t.Name == "Weight"))
+                                foreach (var tagItem in ItemValues.Where(t => t.Name == "Weight"))
                                 {
-                                    if (j.Sequence == m.ServerHandle)
+                                    if (detail.Sequence == tagItem.ServerHandle)
                                     {
                                         // Weight items are unboxed as Int32 whatever their Byte:
                                         // raw 1500 with DecimalDigit 1 gives 150.
-                                        j.ActualValue = decimal.Parse((((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit))).ToString());
+                                        detail.ActualValue = decimal.Parse((((Int32)tagItem.Value) / (Math.Pow(10, tagItem.DecimalDigit))).ToString());
                                         break;
                                     }
                                 }
-                                foreach (var m in ItemValues.Where(t => t.Name == "HighSpeed"))
+                                foreach (var tagItem in ItemValues.Where(t => t.Name == "HighSpeed"))
                                 {
-                                    if (j.Sequence == m.ServerHandle)
+                                    if (detail.Sequence == tagItem.ServerHandle)
                                     {
                                         // The width test here is the reverse of the one in the
                                         // subscription: only Byte 2 is read as Int32 and every
                                         // other value as Int16. The scaled time is cut to whole
                                         // units: raw 125 with DecimalDigit 1 gives 12.
-                                        if(m.Byte == 2)
-                                            j.HighSpeedTime = (int)(((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit)));
+                                        if(tagItem.Byte == 2)
+                                            detail.HighSpeedTime = (int)(((Int32)tagItem.Value) / (Math.Pow(10, tagItem.DecimalDigit)));
                                         else
-                                            j.HighSpeedTime = (int)(((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit)));
+                                            detail.HighSpeedTime = (int)(((Int16)tagItem.Value) / (Math.Pow(10, tagItem.DecimalDigit)));
                                         break;
                                     }
                                 }
-                                foreach (var m in ItemValues.Where(t => t.Name == "LowSpeed"))
+                                foreach (var tagItem in ItemValues.Where(t => t.Name == "LowSpeed"))
                                 {
-                                    if (j.Sequence == m.ServerHandle)
+                                    if (detail.Sequence == tagItem.ServerHandle)
                                     {
-                                        if (m.Byte == 2)
-                                            j.LowSpeedTime = (int)(((Int32)m.Value) / (Math.Pow(10, m.DecimalDigit)));
+                                        if (tagItem.Byte == 2)
+                                            detail.LowSpeedTime = (int)(((Int32)tagItem.Value) / (Math.Pow(10, tagItem.DecimalDigit)));
                                         else
-                                            j.LowSpeedTime = (int)(((Int16)m.Value) / (Math.Pow(10, m.DecimalDigit)));
+                                            detail.LowSpeedTime = (int)(((Int16)tagItem.Value) / (Math.Pow(10, tagItem.DecimalDigit)));
                                         break;
                                     }
                                 }

@@ -258,17 +258,8 @@ namespace ControllerLib.Business.Scales
                     if (AlarmGroup != null && AlarmGroup.Items != null)
                     {
 
-                        int group = 0;
-                        if (OpcServer.CommType == 0)
-                        {
-                            group = AlarmGroup.Items.Count();
-                        }
-                        else
-                        {
-                            group = 100;
-                        }
                         List<List<Item>> ItemValues = new List<List<Item>>();
-                        int index = 100;
+                        int sliceEnd = 100;
                         for (int i = 0; i < AlarmGroup.Items.Count(); i += 100)
                         {
                             // Splits the alarm items into slices of at most 100, with one
@@ -276,8 +267,8 @@ namespace ControllerLib.Business.Scales
                             // 250 items give 0–99, 100–199 and 200–249, which makes three
                             // subscriptions. An empty item list gives no slice and a zero-length
                             // subscription array.
-                            ItemValues.Add(AlarmGroup.Items.Take(index).Skip(i).ToList());
-                            index += 100;
+                            ItemValues.Add(AlarmGroup.Items.Take(sliceEnd).Skip(i).ToList());
+                            sliceEnd += 100;
                         }
                         OpcuaAlarmScalesSubscription = new IOpcuaSubscription[ItemValues.Count()];
                         for (int i = 0; i < OpcuaAlarmScalesSubscription.Length; i++)
@@ -582,22 +573,22 @@ namespace ControllerLib.Business.Scales
                     Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.FormulaIssuedSwitch, ScaleProperty.ScaleType.ToString());
                     return;
                 }
-                short AreaNo = 0;
-                Int32 BucketNo = 0;
+                short zeroShort = 0;
+                Int32 zeroInt = 0;
 
                 foreach (var item in OpcuaGroupFormula.Items)
                 {
                     // Every formula item with Byte 1 is first set to a short zero and every item
                     // with Byte 2 to an Int32 zero. The per-step loops below then overwrite the
-                    // items they match. AreaNo and BucketNo stay 0 here.
+                    // items they match.
                     switch (item.Byte)
                     {
                         case 1:
-                            item.Value = AreaNo;
+                            item.Value = zeroShort;
                             item.WritePriority = 1;
                             break;
                         case 2:
-                            item.Value = BucketNo;
+                            item.Value = zeroInt;
                             item.WritePriority = 1;
                             break;
                     }
@@ -605,7 +596,7 @@ namespace ControllerLib.Business.Scales
                 }
                 if (MeasuringSection != null && MeasuringSection.FormulaDetailModels != null)
                 {
-                    foreach (FormulaDetailModel Item in (from s in MeasuringSection.FormulaDetailModels orderby s.Sequence select s))
+                    foreach (FormulaDetailModel step in (from s in MeasuringSection.FormulaDetailModels orderby s.Sequence select s))
                     {
                         // A step is matched to its tag by Sequence equal to ServerHandle, and the
                         // first match wins. A step with no matching tag is skipped without notice.
@@ -613,7 +604,7 @@ namespace ControllerLib.Business.Scales
                         // in it.
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "SetValue"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
@@ -625,107 +616,107 @@ namespace ControllerLib.Business.Scales
                                     // logs it, and no write is started. The same rule holds for
                                     // Speed, Drop, Stop, OverproofDown, OverproofUp and Inch
                                     // below.
-                                    TagItem.Value = (Int16)Math.Floor(Item.SetValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.SetValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.SetValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.SetValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "Speed"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.Speed * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.Speed * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.Speed * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.Speed * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "Drop"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.Drop * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.Drop * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.Drop * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.Drop * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "Stop"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.StopValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.StopValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.StopValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.StopValue * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "OverproofDown"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.OverproofDown * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.OverproofDown * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.OverproofDown * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.OverproofDown * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "OverproofUp"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.OverproofUp * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.OverproofUp * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.OverproofUp * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.OverproofUp * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         foreach (var TagItem in OpcuaGroupFormula.Items.Where(t => t.Name == "Inch"))
                         {
-                            if (Item.Sequence == TagItem.ServerHandle)
+                            if (step.Sequence == TagItem.ServerHandle)
                             {
                                 if (TagItem.Byte == 1)
                                 {
-                                    TagItem.Value = (Int16)Math.Floor(Item.Inch * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int16)Math.Floor(step.Inch * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 else
                                 {
-                                    TagItem.Value = (Int32)Math.Floor(Item.Inch * (decimal)Math.Pow(10, TagItem.DecimalDigit));
+                                    TagItem.Value = (Int32)Math.Floor(step.Inch * (decimal)Math.Pow(10, TagItem.DecimalDigit));
                                 }
                                 break;
                             }
                         }
                         arrLog = new ArrayList();
-                        arrLog.Add($"磅秤:{Item.ScaleNo},下料顺序号：{Item.Sequence},管道号:{Item.ConduitNo},设置值:{Item.SetValue}，一段变速:{Item.Speed},落差:{Item.Drop}，停止重量:{Item.StopValue},允差下限:{Item.OverproofDown},允差上限:{Item.OverproofUp},寸动:{Item.Inch},原料区号:{Item.AreaNo},桶号:{Item.BucketNo+ "PLC:" + Item.BarrelNo},工单编号:{MeasuringSection.WorkOrderNo},批次:{MeasuringSection.CurrentBatch} send");
+                        arrLog.Add($"磅秤:{step.ScaleNo},下料顺序号：{step.Sequence},管道号:{step.ConduitNo},设置值:{step.SetValue}，一段变速:{step.Speed},落差:{step.Drop}，停止重量:{step.StopValue},允差下限:{step.OverproofDown},允差上限:{step.OverproofUp},寸动:{step.Inch},原料区号:{step.AreaNo},桶号:{step.BucketNo+ "PLC:" + step.BarrelNo},工单编号:{MeasuringSection.WorkOrderNo},批次:{MeasuringSection.CurrentBatch} send");
                         Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.FormulaIssued, ScaleProperty.ScaleType.ToString());
                     }
                 }
@@ -909,74 +900,74 @@ namespace ControllerLib.Business.Scales
                     if (MeasuringSection != null && MeasuringSection.FormulaDetailModels != null)
                     {
                         List<WeighingRecordModel> WeighingRecordModels = new List<WeighingRecordModel>();
-                        foreach (FormulaDetailModel Item in (from s in MeasuringSection.FormulaDetailModels orderby s.Sequence select s))
+                        foreach (FormulaDetailModel step in (from s in MeasuringSection.FormulaDetailModels orderby s.Sequence select s))
                         {
                             foreach (var TagItem in ItemValues.Where(t => t.Name == "Weight"))
                             {
-                                if (Item.Sequence == TagItem.ServerHandle)
+                                if (step.Sequence == TagItem.ServerHandle)
                                 {
                                     // Weight is always unboxed as int, whatever its Byte. Raw
                                     // 12345 with DecimalDigit 1 becomes 1234.5.
-                                    Item.ActualValue = decimal.Parse(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
+                                    step.ActualValue = decimal.Parse(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)).ToString());
                                     break;
                                 }
                             }
                             foreach (var TagItem in ItemValues.Where(t => t.Name == "HighSpeed"))
                             {
-                                if (Item.Sequence == TagItem.ServerHandle)
+                                if (step.Sequence == TagItem.ServerHandle)
                                 {
                                     if (TagItem.Byte == 2)
                                     {
                                         // The scaled time is cut to whole units: raw 125 with
                                         // DecimalDigit 1 gives 12. Here Byte 2 means int and every
                                         // other value means short.
-                                        Item.HighSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
+                                        step.HighSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     else
                                     {
-                                        Item.HighSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
+                                        step.HighSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     break;
                                 }
                             }
                             foreach (var TagItem in ItemValues.Where(t => t.Name == "LowSpeed"))
                             {
-                                if (Item.Sequence == TagItem.ServerHandle)
+                                if (step.Sequence == TagItem.ServerHandle)
                                 {
                                     if (TagItem.Byte == 2)
                                     {
-                                        Item.LowSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
+                                        step.LowSpeedTime = (int)(((int)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     else
                                     {
-                                        Item.LowSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
+                                        step.LowSpeedTime = (int)(((short)TagItem.Value / Math.Pow(10, (double)TagItem.DecimalDigit)));
                                     }
                                     break;
                                 }
                             }
                             // Only steps with a positive weight become records, and the others are
                             // left out of this save.
-                            if (Item.ActualValue > 0)
+                            if (step.ActualValue > 0)
                             {
                                 //称量纪录保存
                                 WeighingRecordModel WeighingRecordModel = new WeighingRecordModel();
-                                WeighingRecordModel.WorkOrderNo = Item.WorkOrderNo;
-                                WeighingRecordModel.WeighingValue = (double)Item.ActualValue;
+                                WeighingRecordModel.WorkOrderNo = step.WorkOrderNo;
+                                WeighingRecordModel.WeighingValue = (double)step.ActualValue;
                                 // The record stores the area number one above the step's AreaNo,
                                 // so AreaNo 0 is saved as 1.
-                                WeighingRecordModel.AreaNo = Item.AreaNo + 1;
+                                WeighingRecordModel.AreaNo = step.AreaNo + 1;
                                 WeighingRecordModel.Batch = MeasuringSection.CurrentBatch;
-                                WeighingRecordModel.BucketNo = Item.BarrelNo;
-                                WeighingRecordModel.ChannelNo = Item.ChannelNo;
-                                WeighingRecordModel.MaterialNo = Item.MaterialNo;
-                                WeighingRecordModel.ScaleNo = Item.ScaleNo.ToString();
+                                WeighingRecordModel.BucketNo = step.BarrelNo;
+                                WeighingRecordModel.ChannelNo = step.ChannelNo;
+                                WeighingRecordModel.MaterialNo = step.MaterialNo;
+                                WeighingRecordModel.ScaleNo = step.ScaleNo.ToString();
                                 WeighingRecordModel.StepNo = MeasuringSection.Section;
                                 // A start time more than a year old is replaced by the current
                                 // time. This includes the default DateTime of 0001-01-01 when no
                                 // start was stamped.
-                                WeighingRecordModel.StartTime = Item.StartTime < DateTime.Now.AddYears(-1) ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") : Item.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                                WeighingRecordModel.HighSpeedTime = Item.HighSpeedTime;
-                                WeighingRecordModel.LowSpeedTime = Item.LowSpeedTime;
+                                WeighingRecordModel.StartTime = step.StartTime < DateTime.Now.AddYears(-1) ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") : step.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                                WeighingRecordModel.HighSpeedTime = step.HighSpeedTime;
+                                WeighingRecordModel.LowSpeedTime = step.LowSpeedTime;
                                 WeighingRecordModel.OperatorID = MachineAttribute.UserName ?? "";
                                 WeighingRecordModels.Add(WeighingRecordModel);
                             }
@@ -1192,7 +1183,7 @@ namespace ControllerLib.Business.Scales
             {
                 // Restart passes 0 as the handle. This unboxing needs the handle to come back as a
                 // boxed int, or it throws and the completion log is skipped.
-                int ScalePersonType = (int)requestHandle;
+                int writeHandle = (int)requestHandle;
                 arrLog = new ArrayList();
                 arrLog.Add("递减磅点位复位完成");
                 Common.Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.FormulaIssuedSwitch, ScaleProperty.ScaleType.ToString());
